@@ -64,6 +64,7 @@ public class AdvancedLight : MonoBehaviour {
 
 	[System.Flags]
 	public enum ShadowCubemapFace {
+		None = 0,
 		PositiveX = 1,
 		NegativeX = 2,
 		PositiveY = 4,

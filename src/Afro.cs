@@ -7,9 +7,9 @@ public class Afro : MonoBehaviour
 	// Use this for initialization
 	void Start ()
 	{
-		// The integer Random.Range excludes 5, so this picks 0 to 4. Every other entry is
-		// destroyed, and if the pick exceeds the array, none remain.
-		int comb = Random.Range(0, 5);
+		// The integer Random.Range excludes its top, so this picks one of the combs. Every other
+		// entry is destroyed.
+		int comb = Random.Range(0, combs.Length);
 		for (int c = 0, cLen = combs.Length; c < cLen; c++)
 		{
 			if (comb != c)

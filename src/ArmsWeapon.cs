@@ -173,15 +173,15 @@ public class ArmsWeapon : WeaponBase
 
 			if (didKnockdown && hasHitKnockdownSound)
 			{
-				JALVIRIOSoundManager.PlayOneShot(hitKnockdownSound, point, null, hitVolume, 50, 1, priority: JALVIRIOSoundManager.SoundType.Effect);
+				JALVIRIOSoundManager.PlayOneShot(hitKnockdownSound, point, null, hitVolume, 50, 1, soundType: JALVIRIOSoundManager.SoundType.Effect);
 			}
 			else if (hasHitHeadSound && bodyPart.isHead)
 			{
-				JALVIRIOSoundManager.PlayOneShot(hitHeadSound, point, null, hitVolume, 50, 1, priority: JALVIRIOSoundManager.SoundType.Effect);
+				JALVIRIOSoundManager.PlayOneShot(hitHeadSound, point, null, hitVolume, 50, 1, soundType: JALVIRIOSoundManager.SoundType.Effect);
 			}
 			else if (hasHitSound)
 			{
-				JALVIRIOSoundManager.PlayOneShot(hitSound, point, null, hitVolume, 50, 1, priority: JALVIRIOSoundManager.SoundType.Effect);
+				JALVIRIOSoundManager.PlayOneShot(hitSound, point, null, hitVolume, 50, 1, soundType: JALVIRIOSoundManager.SoundType.Effect);
 			}
 			else
 			{

@@ -53,10 +53,10 @@ public static class BlockMath
 	{
 		Vector4 enc = new Vector4(1, ByteRangeToFloat, ByteRangeToFloat * ByteRangeToFloat, 1.6058138e+08f);
 		enc *= v;
-		enc.x = enc.x - Mathf.Abs(enc.x);
-		enc.y = enc.y - Mathf.Abs(enc.y);
-		enc.z = enc.z - Mathf.Abs(enc.z);
-		enc.w = enc.w - Mathf.Abs(enc.w);
+		enc.x = enc.x - Mathf.Floor(enc.x);
+		enc.y = enc.y - Mathf.Floor(enc.y);
+		enc.z = enc.z - Mathf.Floor(enc.z);
+		enc.w = enc.w - Mathf.Floor(enc.w);
 		enc.x -= enc.y * FloatToByteRange;
 		enc.y -= enc.z * FloatToByteRange;
 		enc.z -= enc.w * FloatToByteRange;

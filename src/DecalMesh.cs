@@ -119,7 +119,7 @@ public class DecalMesh : MonoBehaviour {
 		Matrix4x4 worldToLocal = this.transform.worldToLocalMatrix;
 
 		// Construct local to decal (formed from the above two)
-		Matrix4x4 localToDecal = decalToWorld * worldToLocal;
+		Matrix4x4 localToDecal = worldToLocal * decalToWorld;
 
 		// Take the vector pointing back from the decal. Used for dot product as we define normals as pointing out of the object.
 		Vector3 decalDirectionRay = -Vector3.forward;

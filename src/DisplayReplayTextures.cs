@@ -3,7 +3,6 @@ using System.Collections;
 using System.IO;
 using UnityEngine.UI;
 using System;
-using UnityEngine.Networking;
 using Steamworks;
 using System.Text;
 
@@ -589,9 +588,8 @@ public class DisplayReplayTextures : MonoBehaviour
 
     public static char GetRandomChar(string chars)
     {
-        // Range with ints excludes the upper bound, so the last character of chars is never
-        // chosen.
-        return chars[UnityEngine.Random.Range(0, chars.Length - 1)];
+        // Range with ints excludes the upper bound, so every character of chars can be chosen.
+        return chars[UnityEngine.Random.Range(0, chars.Length)];
     }
 
     public static string GetRandomString(string chars, int length)

@@ -16,8 +16,8 @@ public class EndOfLevelStats : MonoBehaviour
 		int hundreths = Mathf.FloorToInt((GameManager.LevelTimeInCombat - Mathf.Floor(GameManager.LevelTimeInCombat)) * 100);
 		
 		string minutesString = minutes.ToString();
-		// One zero is prepended when under 3 characters: 2 becomes "02", and 12 becomes "012".
-		if (minutesString.Length < 3)
+		// One zero is prepended when under 2 characters: 2 becomes "02", and 12 stays "12".
+		if (minutesString.Length < 2)
 		{
 			minutesString = "0" + minutesString;
 		}

@@ -40,9 +40,9 @@ public class EnemiesRemainingUI : MonoBehaviour
 		}
 
 		// Reacts only when the count changes, not every frame.
-		if (enemiesRemainingPrevious != CharacterManager.EnemiesRemaining)
+		if (enemiesRemainingPrevious != LevelProgression.EnemiesRemaining)
 		{
-			enemiesRemainingPrevious = CharacterManager.EnemiesRemaining;
+			enemiesRemainingPrevious = LevelProgression.EnemiesRemaining;
 			// Shown only below 10 remaining. A count of 10 or more clears the timer and leaves
 			// alpha where it was.
 			if (enemiesRemainingPrevious < MinEnemiesRemaining)

@@ -1391,7 +1391,6 @@ public class Enemy : MonoBehaviour, IEnemyTarget
                     // and 0.5 m below gives 2 − 1.5 = 0.5.
                     float weaponDist = distXZ + weaponDistY * 3 + preferredWeapon;
 
-                    myPos.y += 0.5f;
                     if (weaponDist < bestWeaponDist)
                     {
                         // A weapon only wins if no static geometry blocks the straight line to it.
@@ -1473,7 +1472,7 @@ public class Enemy : MonoBehaviour, IEnemyTarget
         direction.y = 0;
 
         // The body is only turned to the agent's facing when the jump has a horizontal direction.
-        if (direction.x != 0 && direction.z != 0)
+        if (direction.x != 0 || direction.z != 0)
         {
             transform.rotation = navMeshAgentTransform.rotation;
         }
@@ -1624,7 +1623,7 @@ public class Enemy : MonoBehaviour, IEnemyTarget
                 // A negative knockedDownTime makes RecoverFromKnockdown stand the enemy up right
                 // away.
                 knockedDownTime = -1;
-                StartCoroutine(RecoverFromKnockdown());
+                StartCoroutine("RecoverFromKnockdown");
             }
 
             ragdolledAtStart = false;
@@ -2482,8 +2481,8 @@ public class Enemy : MonoBehaviour, IEnemyTarget
             }
             EnableRagdoll(applyForce, forceAtPosition, true);
 
-            StopCoroutine(RecoverFromKnockdown());
-            StartCoroutine(RecoverFromKnockdown());
+            StopCoroutine("RecoverFromKnockdown");
+            StartCoroutine("RecoverFromKnockdown");
         }
 
         return true;

@@ -129,7 +129,7 @@ public class EntityManager : MonoBehaviour
     /// 0..Length-1 can come up, and an empty array throws. Returns the Weapon on the new instance,
     /// not on the prefab.
     /// </summary>
-    public static Weapon CreateWeapon(Weapon weapon, bool easy)
+    public static Weapon CreateWeapon(Weapon weapon, bool easy = false)
     {
         if (!weapon)
         {

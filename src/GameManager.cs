@@ -45,6 +45,8 @@ public class GameManager : MonoBehaviour
     {
         // sets the program to stay alive between scenes
         DontDestroyOnLoad(gameObject);
+        if (GetComponent<TimeScaleManager>() == null) { gameObject.AddComponent<TimeScaleManager>(); }
+        if (GetComponent<CameraEffects>() == null) { gameObject.AddComponent<CameraEffects>(); }
 
         PaintTheTownRed.ReadBuildInfo();
 
@@ -92,6 +94,7 @@ public class GameManager : MonoBehaviour
     {
         IsDead = false;
         HasWon = false;
+        InMenu = Application.loadedLevelName == LevelMenu;
 
         LevelTime = 0;
         LevelTimeInCombat = 0;
@@ -122,6 +125,7 @@ public class GameManager : MonoBehaviour
 
     void InitialiseMiscellaneous()
     {
+        new PTTRStatistics().InitStatistics();
         JALVIRIOAnalytics.SetUserInformation();
         JALVIRIOAnalytics.LogGoogleEvent("GameStarted", Application.platform.ToString());
         string eventName = "GameStarted";
@@ -335,7 +339,7 @@ public class GameManager : MonoBehaviour
         return true;
     }
 
-    void OnAppliationFocus(bool focusStatus)
+    void OnApplicationFocus(bool focusStatus)
     {
         SetCursorAppropriate(!focusStatus);
     }

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Rendering;
-using XInputDotNetPure;
 using Rewired;
 
 /// <summary>
@@ -108,6 +107,7 @@ public class GraphicsManager : MonoBehaviour {
 
 		SettingsManager.SetDefaultSetting(SettingDynamicOptimiserFirstTime, true);
 		UseDynamicOptimiserFirstTime = SettingsManager.GetBool(SettingDynamicOptimiserFirstTime);
+		if (GetComponent<DynamicOptimiser>() == null) { gameObject.AddComponent<DynamicOptimiser>(); }
 	}
 
 	void OnEnable() {

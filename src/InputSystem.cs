@@ -46,12 +46,14 @@ public class InputSystem : MonoBehaviour
 	public const int ActionUIHorizontal = 14;
 	public const int ActionUIVertical = 15;
 
+	public static class Key { public const int ShowCloseWeapons = 24; }
+
 	private const string EmptyString = "";
 
 	/// <summary>
 	/// Set in OnEnable; every static helper assumes that has already run.
 	/// </summary>
-	private static Player Player1;
+	private static Rewired.Player Player1;
 
 	public static float JoystickSensitivity = 1000.0f;
     public static float MouseSensitivity = 1.0f;

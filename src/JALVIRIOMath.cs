@@ -7,7 +7,9 @@ public class JALVIRIOMath
 
 	public static float DistanceXZSqr(Vector3 positionA, Vector3 positionB)
 	{
-		return (positionA.x * positionB.x) + (positionA.z * positionB.z);
+		float dx = positionA.x - positionB.x;
+		float dz = positionA.z - positionB.z;
+		return (dx * dx) + (dz * dz);
 	}
 
 

@@ -111,6 +111,7 @@ public class JALVIRIOSoundManager : MonoBehaviour
     {
         Instance = this;
         SoundTypeMixers = soundTypeMixers;
+        if (GetComponent<AudioEqualizer>() == null) { gameObject.AddComponent<AudioEqualizer>(); }
 
         // Each volume setting gets a default of 1, a change handler, and an immediate push of its
         // stored value to the mixer.
@@ -385,7 +386,7 @@ public class JALVIRIOSoundManager : MonoBehaviour
         }
         else
         {
-            result = 20.0f * Mathf.Log(linearVolume);
+            result = 20.0f * Mathf.Log10(linearVolume);
         }
         return result;
     } 

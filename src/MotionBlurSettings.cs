@@ -9,14 +9,14 @@ public class MotionBlurSettings : MonoBehaviour
 
 	void OnEnable() {
 		motionBlurEffect = GetComponent<AmplifyMotionEffectBase>();
-		GraphicsManager.AddQualityChangeHandler(GraphicsManager.GraphicsOption.MotionBlur, MotionBlurSettingChanged);
+		GraphicsManager.AddQualityChangeHandler(GraphicsManager.MotionBlur, MotionBlurSettingChanged);
 		// Applies the current setting immediately, so the scale is right before any quality change
 		// is reported.
-		MotionBlurSettingChanged(null, GraphicsManager.GetGraphicsOptionQuality(GraphicsManager.GraphicsOption.MotionBlur));
+		MotionBlurSettingChanged(null, GraphicsManager.GetGraphicsOptionQuality(GraphicsManager.MotionBlur));
 	}
 
 	void OnDestroy() {
-		GraphicsManager.RemoveQualityChangeHandler(GraphicsManager.GraphicsOption.MotionBlur, MotionBlurSettingChanged);
+		GraphicsManager.RemoveQualityChangeHandler(GraphicsManager.MotionBlur, MotionBlurSettingChanged);
 	}
 
 	private void MotionBlurSettingChanged(GraphicsManager.GraphicsOption graphicsOption, int newQuality) {

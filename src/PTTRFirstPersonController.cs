@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityStandardAssets.Utility;
-using UnityStandardAssets.CrossPlatformInput;
 using Random = UnityEngine.Random;
 
 using Rewired;
@@ -488,11 +487,11 @@ public class PTTRFirstPersonController : MonoBehaviour
     private void GetInput(out float speed)
     {
         // Read input
-        float horizontal = InputSystem.GetAxis("Horizontal");
-        float vertical = InputSystem.GetAxis("Vertical");
+        float horizontal = InputSystem.GetAxis(InputSystem.ActionStrafe);
+        float vertical = InputSystem.GetAxis(InputSystem.ActionMoveForward);
         bool wasWalking = m_IsWalking;
 
-        m_IsWalking = !InputSystem.GetButton("Run");
+        m_IsWalking = !InputSystem.GetButton(InputSystem.ActionRun);
 
         // Crouching always forces walk speed.
         m_IsWalking |= m_Crouching;

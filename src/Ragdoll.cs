@@ -144,7 +144,7 @@ public class Ragdoll : MonoBehaviour
 
                         ragdollingEndTime = Time.time;
 
-                        StartCoroutine(BlendToAnim());
+                        StartCoroutine("BlendToAnim");
                     }
                     else if (thisEnemy)
                     {
@@ -396,7 +396,7 @@ public class Ragdoll : MonoBehaviour
 
         isEnabled = true;
 
-        StopCoroutine(BlendToAnim());
+        StopCoroutine("BlendToAnim");
 
         thisAnimator.enabled = false;
         thisAnimator.cullingMode = AnimatorCullingMode.AlwaysAnimate;

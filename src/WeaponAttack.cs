@@ -1,7 +1,5 @@
 using System.Collections;
 using UnityEngine;
-using ModIO.UI;
-using JalriLio.GrapplingHook;
 
 public class WeaponAttack : MonoBehaviour
 {
@@ -1130,7 +1128,7 @@ public class WeaponAttack : MonoBehaviour
 
         if (currentWeapon == null)
         {
-            isStabbing = false;
+            isSwinging = false;
             isAttacking = false;
             weaponAnimationState = WeaponAnimationState_None;
             yield break;
@@ -1181,7 +1179,7 @@ public class WeaponAttack : MonoBehaviour
 
         if (currentWeapon == null)
         {
-            isStabbing = false;
+            isSwinging = false;
             isAttacking = false;
             weaponAnimationState = WeaponAnimationState_None;
             yield break;
