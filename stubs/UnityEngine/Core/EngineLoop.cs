@@ -80,6 +80,11 @@ namespace UnityEngine
 
         public static void Reset()
         {
+            foreach (GameObject go in gameObjects)
+            {
+                go.isDestroyed = true;
+                foreach (Component c in go.components) c.isDestroyed = true;
+            }
             gameObjects.Clear();
             coroutines = new List<Coroutine>();
             invokes = new List<InvokeEntry>();
