@@ -16,13 +16,14 @@ using Object = UnityEngine.Object;
 
 public class FlowTests : GameTest
 {
-    readonly GameObject prefabs = new GameObject("Prefabs");
+    readonly GameObject prefabs;
     GameManager gm;
     EntityManager entity;
     int builds;
 
     public FlowTests()
     {
+        prefabs = new GameObject("Prefabs");
         prefabs.SetActive(false);
         Object.DontDestroyOnLoad(prefabs);
         SettingsManager.settingChangeHandlers.Clear();
