@@ -191,8 +191,8 @@ public class AdvancedLight : MonoBehaviour {
 
 		dynamicShadowsCBuffer = new CommandBuffer();
 
-		// Created only if dynamic shadows are on when the light is enabled.
-		if (useDynamicShadowMap) {
+		// Made even while dynamic shadows are off, as SetupLights can turn them on later.
+		if (dynDepthMat == null) {
 			dynDepthMat = new Material(Shader.Find("Hidden/AdvancedPointLightDepthCombine"));
 			copyStaticDepthMat = new Material(Shader.Find("Hidden/AdvancedPointLightCopyStaticDepth"));
 

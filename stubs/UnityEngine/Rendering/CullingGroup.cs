@@ -1,4 +1,5 @@
-// Stand-in for the Unity engine: CullingGroup, which reports distance bands from its reference point each frame (everything counts as visible).
+// Stand-in for the Unity engine: CullingGroup, which reports distance bands from its reference point each frame (a sphere counts as
+// visible unless it lies wholly behind the target camera).
 using System;
 using System.Collections.Generic;
 
@@ -80,7 +81,7 @@ namespace UnityEngine
         public void SetDistanceReferencePoint(Vector3 point) { referencePoint = point; referenceTransform = null; }
         public void SetDistanceReferencePoint(Transform transform) { referenceTransform = transform; }
 
-        public bool IsVisible(int index) { return index >= 0 && index < count; }
+        public bool IsVisible(int index) { return index >= 0 && index < count && (targetCamera == null || index < visible.Length && visible[index]); }
         public int GetDistance(int index) { return index >= 0 && index < bands.Length ? bands[index] : 0; }
 
         public void Dispose()
@@ -116,10 +117,18 @@ namespace UnityEngine
                 int band = Band(Math.Max(0f, Vector3.Distance(s.position, reference) - s.radius));
                 bool wasVisible = visible[i];
                 int previousBand = bands[i];
-                visible[i] = true;
+                visible[i] = Sees(s);
                 bands[i] = band;
-                if (!wasVisible || band != previousBand) onStateChanged?.Invoke(new CullingGroupEvent(i, true, wasVisible, band, previousBand));
+                if (visible[i] != wasVisible || band != previousBand) onStateChanged?.Invoke(new CullingGroupEvent(i, visible[i], wasVisible, band, previousBand));
             }
+        }
+
+        /// <summary>No frustum: only a sphere wholly behind the target camera is out of view.</summary>
+        bool Sees(BoundingSphere s)
+        {
+            if (targetCamera == null) return true;
+            Transform t = targetCamera.transform;
+            return Vector3.Dot(s.position - t.position, t.forward) > -s.radius;
         }
 
         internal static void EvaluateAll()
