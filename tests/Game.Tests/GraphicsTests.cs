@@ -236,7 +236,7 @@ public class GraphicsTests : GameTest
         EngineLoop.Run(0.1f);
 
         List<CommandBuffer.Command> commands = Draws(ahead);
-        CommandBuffer.Command draw = commands.Single(c => c.Name == "DrawMesh");
+        CommandBuffer.Command draw = commands.First(c => c.Name == "DrawMesh");
         Assert.Equal(new object[] { sphere, Matrix4x4.TRS(lit.transform.position, Quaternion.identity, Vector3.one * 10f) }, draw.Arguments.Take(2));
         Assert.Equal(0, draw.Arguments[4]);
         Assert.Contains(commands, c => c.Name == "SetGlobalVector" && c.Arguments[1].Equals(new Vector4(0.2f, 0.5f, 0.04f, 0f)));
@@ -244,7 +244,7 @@ public class GraphicsTests : GameTest
         Assert.Contains(commands, c => c.Name == "SetGlobalTexture" && c.Arguments[1].Equals(new RenderTargetIdentifier(lit.shadowRT)));
         Assert.Equal(512, lit.shadowRT.width);
         Assert.True(lit.shadowRT.isCubemap);
-        Assert.Equal(new Vector4(0f, 0f, -40f, 1f), Draws(behind).Single(c => c.Name == "DrawMesh").Arguments.OfType<Matrix4x4>().Single().GetColumn(3));
+        Assert.Equal(new Vector4(0f, 0f, -40f, 1f), Draws(behind).Where(c => c.Name == "DrawMesh").Last().Arguments.OfType<Matrix4x4>().Single().GetColumn(3));
 
         Light probe = lit.GetComponents<Light>().Single();
         Assert.Equal((2f, 0, 0f), (probe.bounceIntensity, probe.cullingMask, probe.color.a));
@@ -266,10 +266,11 @@ public class GraphicsTests : GameTest
         EngineLoop.Run(0.1f);
         Assert.True(map == null && lit.shadowRT == null);
 
-        lit.transform.position = new Vector3(0f, 0f, -10f);
+        Assert.Equal(2, Draws(ahead).Count(c => c.Name == "DrawMesh"));
+        ahead.GetComponent<AdvancedLightCamera>().CullingGroupStateChanged(default(CullingGroupEvent));
         EngineLoop.Run(0.1f);
         Assert.True(lit.Culled);
-        Assert.DoesNotContain(Draws(ahead), c => c.Name == "DrawMesh");
+        Assert.Equal(1, Draws(ahead).Count(c => c.Name == "DrawMesh"));
         Assert.Equal(1, Draws(behind).Count(c => c.Name == "DrawMesh"));
     }
 

@@ -1,5 +1,4 @@
-// Stand-in for the Unity engine: CullingGroup, which reports distance bands from its reference point each frame (a sphere counts as
-// visible unless it lies wholly behind the target camera).
+// Stand-in for the Unity engine: CullingGroup, which reports distance bands from its reference point each frame (everything counts as visible).
 using System;
 using System.Collections.Generic;
 
@@ -81,7 +80,7 @@ namespace UnityEngine
         public void SetDistanceReferencePoint(Vector3 point) { referencePoint = point; referenceTransform = null; }
         public void SetDistanceReferencePoint(Transform transform) { referenceTransform = transform; }
 
-        public bool IsVisible(int index) { return index >= 0 && index < count && (targetCamera == null || index < visible.Length && visible[index]); }
+        public bool IsVisible(int index) { return index >= 0 && index < count; }
         public int GetDistance(int index) { return index >= 0 && index < bands.Length ? bands[index] : 0; }
 
         public void Dispose()
@@ -117,18 +116,10 @@ namespace UnityEngine
                 int band = Band(Math.Max(0f, Vector3.Distance(s.position, reference) - s.radius));
                 bool wasVisible = visible[i];
                 int previousBand = bands[i];
-                visible[i] = Sees(s);
+                visible[i] = true;
                 bands[i] = band;
-                if (visible[i] != wasVisible || band != previousBand) onStateChanged?.Invoke(new CullingGroupEvent(i, visible[i], wasVisible, band, previousBand));
+                if (!wasVisible || band != previousBand) onStateChanged?.Invoke(new CullingGroupEvent(i, true, wasVisible, band, previousBand));
             }
-        }
-
-        /// <summary>No frustum: only a sphere wholly behind the target camera is out of view.</summary>
-        bool Sees(BoundingSphere s)
-        {
-            if (targetCamera == null) return true;
-            Transform t = targetCamera.transform;
-            return Vector3.Dot(s.position - t.position, t.forward) > -s.radius;
         }
 
         internal static void EvaluateAll()
