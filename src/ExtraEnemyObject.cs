@@ -1,9 +1,10 @@
 using UnityEngine;
 
 /// <summary>
-/// Asset describing an extra object an enemy can wear, and the voxel body part it goes on.
+/// On the prefab of an extra object an enemy can wear (with its own VoxelObject): the voxel body
+/// part it goes on. Enemy.ExtraObject refers to the prefab through it, and VoxelObject spawns it.
 /// </summary>
-public class ExtraEnemyObject : ScriptableObject
+public class ExtraEnemyObject : MonoBehaviour
 {
     public enum BodyPart
     {
