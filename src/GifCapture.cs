@@ -201,7 +201,7 @@ public class GifCapture : MonoBehaviour
         // Keeps time 1 inside the last slot instead of one past the end.
         if (time == 1f)
         {
-            time -= Mathf.Epsilon;
+            time -= TotalCaptureFramesRecip;
         }
 
         return Mathf.FloorToInt(time * Mathf.Max(1, Mathf.Min(TotalCaptureFrames, FramesCaptured)));
