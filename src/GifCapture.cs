@@ -190,6 +190,11 @@ public class GifCapture : MonoBehaviour
     public static int GetFrameAtTime(float time)
     {
         float offset = 0f;
+        // Keeps time 1 inside the last slot instead of one past the end.
+        if (time == 1f)
+        {
+            time -= TotalCaptureFramesRecip;
+        }
         int firstIndex = GetFirstIndexOfReplay();
         if (firstIndex > 0)
         {
@@ -197,11 +202,6 @@ public class GifCapture : MonoBehaviour
             time += offset;
             while (time > 1f)
                 time -= 1f;
-        }
-        // Keeps time 1 inside the last slot instead of one past the end.
-        if (time == 1f)
-        {
-            time -= TotalCaptureFramesRecip;
         }
 
         return Mathf.FloorToInt(time * Mathf.Max(1, Mathf.Min(TotalCaptureFrames, FramesCaptured)));

@@ -178,6 +178,17 @@ public class ReplayAndMicroficheTests : GameTest
     }
 
     [Fact]
+    public void AFullRingBufferSpansFromItsOldestToItsNewestFrame()
+    {
+        GifCapture.FramesCaptured = GifCapture.TotalCaptureFrames;
+        SetStatic(typeof(GifCapture), "bufferIndex", 50);
+        Assert.Equal(50, GifCapture.GetFrameAtTime(0f));
+        Assert.Equal(49, GifCapture.GetFrameAtTime(1f));
+        Assert.Equal(150, GifCapture.GetFrameAtTime(0.5f));
+        GifCapture.FramesCaptured = 0;
+    }
+
+    [Fact]
     public void UploadSendsTheLastGifAndEndsInItsFailureBranch()
     {
         GifScene();
