@@ -106,6 +106,11 @@ public class EntityManager : MonoBehaviour
         }
     }
 
+    void Start()
+    {
+        if (introText) { StartBaddies(!FirstRun); }
+    }
+
     /// <summary>
     /// Called from GameManager.OnLevelWasLoaded. The focus array is replaced without destroying its
     /// contents. Spawning stays blocked until other code allows it again.

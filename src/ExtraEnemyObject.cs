@@ -1,9 +1,9 @@
 using UnityEngine;
 
 /// <summary>
-/// Asset describing an extra object an enemy can wear, and the voxel body part it goes on.
+/// On the prefab of an extra object an enemy can wear: the voxel body part it goes on.
 /// </summary>
-public class ExtraEnemyObject : ScriptableObject
+public class ExtraEnemyObject : MonoBehaviour
 {
     public enum BodyPart
     {
