@@ -45,7 +45,8 @@ public class CombatTests : GameTest
         maps.AddDefaultMap(new ControllerMap(ControllerType.Keyboard, MapDefault, true, K(ActionMoveForward, KeyCode.W), K(ActionRun, KeyCode.LeftShift),
             K(ActionJump, KeyCode.Space), K(ActionCrouch, KeyCode.LeftControl), K(ActionPickUp, KeyCode.E), K(ActionDrop, KeyCode.Q),
             K(ActionThrow, KeyCode.R), K(ActionKick, KeyCode.F), K(InputSystem.Key.ShowCloseWeapons, KeyCode.Z)));
-        maps.AddDefaultMap(new ControllerMap(ControllerType.Mouse, MapDefault, true, K(ActionAttack, KeyCode.Mouse0), K(ActionBlock, KeyCode.Mouse1)));
+        maps.AddDefaultMap(new ControllerMap(ControllerType.Mouse, MapDefault, true, K(ActionAttack, KeyCode.Mouse0), K(ActionBlock, KeyCode.Mouse1),
+            new ActionElementMap(ActionLookLeftRight, "Mouse X", ControllerElementType.Axis, 0), new ActionElementMap(ActionLookUpDown, "Mouse Y", ControllerElementType.Axis, 1)));
         new GameObject("Input", typeof(InputSystem));
 
         var library = ScriptableObject.CreateInstance<SoundLibrary>();
@@ -420,6 +421,24 @@ public class CombatTests : GameTest
         Run(0.3f);
         Assert.False(behind.isHighlighted);
         Assert.Empty(EntityManager.HighlightedWeapons);
+
+        Transform head = cam.transform.parent;
+        head.gameObject.AddComponent<SimpleMouseRotator>();
+        void Turns(float pitch, float yaw)
+        {
+            EngineLoop.SetAxis("Mouse X", 0.3f);
+            EngineLoop.SetAxis("Mouse Y", 0.2f);
+            Step();
+            EngineLoop.SetAxis("Mouse X", 0f);
+            EngineLoop.SetAxis("Mouse Y", 0f);
+            Assert.Equal(pitch, Mathf.DeltaAngle(0f, head.localEulerAngles.x), 3);
+            Assert.Equal(yaw, Mathf.DeltaAngle(0f, head.localEulerAngles.y), 3);
+        }
+        Turns(-1f, 1.5f);
+        Make<InputMenuButtonInvertYLook>(b => b.tickImage = b.gameObject.AddComponent<UnityEngine.UI.Image>()).ButtonPressed();
+        Turns(0f, 3f);
+        SettingsManager.SaveSetting(SettingMouseSensitivity, 2f);
+        Turns(2f, 6f);
     }
 
     [Fact]
