@@ -175,6 +175,7 @@ public class AdvancedLightRenderer : MonoBehaviour
 				aLight.DeleteShadowMaps();
 			}
 		}
+		Modified = true;
 	}
 
 	public void AddLight(AdvancedLight o)

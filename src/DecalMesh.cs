@@ -177,7 +177,7 @@ public class DecalMesh : MonoBehaviour {
 			tangentXYZ.z = tangentOriginal.z;
 
 			// Store our new tangent with the original w.
-			tangentXYZ = worldToLocal.MultiplyVector (tangentXYZ);
+			tangentXYZ = worldToLocal.MultiplyVector (localToWorld.MultiplyVector (tangentXYZ));
 			tangentOriginal.x = tangentXYZ.x;
 			tangentOriginal.y = tangentXYZ.y;
 			tangentOriginal.z = tangentXYZ.z;

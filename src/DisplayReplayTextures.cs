@@ -348,7 +348,7 @@ public class DisplayReplayTextures : MonoBehaviour
     {
         if (GameManager.Paused)
         {
-            System.Diagnostics.Process.Start("file://" + SaveManager.LocalGifDirectory());
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("file://" + SaveManager.LocalGifDirectory()) { UseShellExecute = true });
         }
     }
 
@@ -366,7 +366,8 @@ public class DisplayReplayTextures : MonoBehaviour
             endTime = 1f;
             actualStartTime = 1f;
             actualEndTime = 1f;
-            displayIndex = 0;
+            // No slot is -1, so the preview loop swaps in blankTexture at once.
+            displayIndex = -1;
             playbackTime = 0f;
             playbackPoint.anchoredPosition = new Vector2(0f, playbackPoint.anchoredPosition.y);
         }

@@ -184,27 +184,16 @@ public class GifCapture : MonoBehaviour
     }
 
     /// <summary>
-    /// Turns a 0..1 time into a buffer slot. Once the buffer has wrapped, time is shifted by the
-    /// oldest slot so 0 maps to the oldest frame.
+    /// Turns a 0..1 time into a buffer slot. The slot is counted among the captured frames, then,
+    /// once the buffer has wrapped, on from the oldest slot so 0 maps to the oldest frame.
     /// </summary>
     public static int GetFrameAtTime(float time)
     {
-        float offset = 0f;
+        int framesInBuffer = Mathf.Max(1, Mathf.Min(TotalCaptureFrames, FramesCaptured));
         // Keeps time 1 inside the last slot instead of one past the end.
-        if (time == 1f)
-        {
-            time -= TotalCaptureFramesRecip;
-        }
-        int firstIndex = GetFirstIndexOfReplay();
-        if (firstIndex > 0)
-        {
-            offset = firstIndex * TotalCaptureFramesRecip;
-            time += offset;
-            while (time > 1f)
-                time -= 1f;
-        }
+        int frame = Mathf.Min(Mathf.FloorToInt(time * framesInBuffer), framesInBuffer - 1);
 
-        return Mathf.FloorToInt(time * Mathf.Max(1, Mathf.Min(TotalCaptureFrames, FramesCaptured)));
+        return (frame + GetFirstIndexOfReplay()) % TotalCaptureFrames;
     }
 
     public static void EnableGifCapture()

@@ -675,7 +675,7 @@ public class WeaponAttack : MonoBehaviour
         if (enemy.health <= MaxHealthForSniperKill)
         {
             enemy.Kill();
-            enemy.Explode(500f, 500f, JALVIRIOMath.Vector3Zero,  UnityEngine.Random.value > 0.5f, false, 1f, 0f);
+            enemy.Explode(500f, 500f, enemyPosition,  UnityEngine.Random.value > 0.5f, false, 1f, 0f);
         }
         else
         {

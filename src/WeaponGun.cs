@@ -29,8 +29,8 @@ public class WeaponGun : WeaponBase
 			GameObject bulletObject = (GameObject)Instantiate(bullet, shootPoint.position, shootPoint.rotation);
 			// Pitch spread within plus or minus spreadAngle, then a random roll about the barrel,
 			// so the offsets form a cone around shootPoint.forward.
-			bulletObject.transform.Rotate(shootPoint.right, UnityEngine.Random.Range(-spreadAngle, spreadAngle));
-			bulletObject.transform.Rotate(shootPoint.forward, UnityEngine.Random.Range(0.0f, 360.0f));
+			bulletObject.transform.Rotate(shootPoint.right, UnityEngine.Random.Range(-spreadAngle, spreadAngle), Space.World);
+			bulletObject.transform.Rotate(shootPoint.forward, UnityEngine.Random.Range(0.0f, 360.0f), Space.World);
 		}
 	}
 

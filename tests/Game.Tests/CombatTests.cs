@@ -650,10 +650,14 @@ public class CombatTests : GameTest
         Assert.Equal(Player.SmiteTimeScale, Time.timeScale);
         attack.fingerGunAnimator.SetCurrentState(0, "Idle");
         player.transform.rotation = Quaternion.Euler(0f, -90f, 0f);
+        Vector3 smitten = weak.transform.position;
         Tap(KeyCode.Mouse0);
         Assert.False(weak.canMove);
+        Until(() => weak.isDead);
+        Rigidbody[] chunks = UnityEngine.Object.FindObjectsOfType<Rigidbody>().Where(r => r.name.EndsWith("Chunk")).ToArray();
+        Assert.NotEmpty(chunks);
+        Assert.All(chunks, c => Assert.True(Vector3.Dot(c.velocity, c.transform.position - smitten) > 0f));
         Run(2.5f);
-        Assert.True(weak.isDead);
         player.transform.rotation = Quaternion.Euler(0f, 90f, 0f);
         Tap(KeyCode.Mouse0);
         Run(2.5f);
@@ -714,11 +718,13 @@ public class CombatTests : GameTest
             g.shootPoint = g.transform;
         });
         MakePlayer(gun);
+        gun.transform.SetParent(attack.weaponParent, false);
+        player.transform.rotation = Quaternion.Euler(0f, 90f, 0f);
         Step();
         Tap(KeyCode.Mouse0);
         Transform[] shots = UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.name == "Bullet(Clone)").ToArray();
         Assert.Equal(6, shots.Length);
-        Assert.All(shots, shot => Assert.InRange(Vector3.Angle(Vector3.forward, shot.forward), 0f, 10.01f));
+        Assert.All(shots, shot => Assert.InRange(Vector3.Angle(gun.shootPoint.forward, shot.forward), 0f, 10.01f));
         Assert.True(shots.Select(shot => shot.forward).Distinct().Count() > 1);
 
         Rigidbody endStick = null;
@@ -732,7 +738,7 @@ public class CombatTests : GameTest
         attack.PickUpWeapon(chucks);
         Tap(KeyCode.Mouse0);
         Until(() => chucks.isAttacking);
-        Assert.True(endStick.velocity.z > 0.5f);
-        Assert.Equal(0f, endStick.velocity.x, 3);
+        Assert.True(endStick.velocity.x > 0.5f);
+        Assert.Equal(0f, endStick.velocity.z, 3);
     }
 }

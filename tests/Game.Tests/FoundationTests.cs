@@ -152,6 +152,12 @@ public class FoundationTests : GameTest
             Assert.True((result.vertices[i] - expected).magnitude < 1e-4f, "vertex " + i + " is " + result.vertices[i] + ", expected " + expected);
         }
         Assert.Equal(new[] { 0, 1, 2, 1, 3, 2 }, result.triangles.Take(6).ToArray());
+
+        // A second decal, on the wall turned in its own plane, starts at vertex 4.
+        target.transform.rotation = Quaternion.Euler(0f, 0f, 20f);
+        decal.CreateDecal(target.transform, Vector3.zero, Quaternion.identity, new Vector3(1f, 1f, 2f));
+        Vector4 tangent = decal.GetComponent<MeshFilter>().sharedMesh.tangents[4];
+        Assert.True((decal.transform.TransformDirection(tangent) - target.transform.right).magnitude < 1e-4f);
     }
 
     [Fact]

@@ -265,6 +265,7 @@ public class GraphicsTests : GameTest
         GraphicsManager.SetGraphicsOptionQuality(Shadows, 2);
         EngineLoop.Run(0.1f);
         Assert.True(map == null && lit.shadowRT == null);
+        Assert.DoesNotContain(Draws(ahead), c => c.Name == "SetGlobalTexture" || (c.Name == "DrawMesh" && c.Arguments[4].Equals(0)));
 
         Assert.Equal(2, Draws(ahead).Count(c => c.Name == "DrawMesh"));
         ahead.GetComponent<AdvancedLightCamera>().CullingGroupStateChanged(default(CullingGroupEvent));

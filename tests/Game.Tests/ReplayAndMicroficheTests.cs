@@ -118,10 +118,13 @@ public class ReplayAndMicroficheTests : GameTest
         for (int i = 0; i < 3; i++) Render(cam, i);
         Assert.Equal(13, GifCapture.FramesCaptured);
 
+        Assert.IsType<RenderTexture>(maker.gifFrameImage.texture);
         maker.ToggleGifCapture();
         Assert.False(GifCapture.CaptureEnabled);
         Assert.False(SettingsManager.GetBool(GifCapture.SettingGIFCapture));
         Assert.Null(cam.GetRenderTexture(0));
+        EngineLoop.Step(0.05f);
+        Assert.Same(maker.blankTexture, maker.gifFrameImage.texture);
     }
 
     static string GifFile(string folder) { return Directory.GetFiles(Path.Combine(folder, "Gifs"), "PTTRGif_*.gif").Single(); }
@@ -180,11 +183,14 @@ public class ReplayAndMicroficheTests : GameTest
     [Fact]
     public void AFullRingBufferSpansFromItsOldestToItsNewestFrame()
     {
-        GifCapture.FramesCaptured = GifCapture.TotalCaptureFrames;
-        SetStatic(typeof(GifCapture), "bufferIndex", 50);
-        Assert.Equal(50, GifCapture.GetFrameAtTime(0f));
-        Assert.Equal(49, GifCapture.GetFrameAtTime(1f));
-        Assert.Equal(150, GifCapture.GetFrameAtTime(0.5f));
+        foreach (int captured in new[] { 200, 201, 215, 250, 399 })
+        {
+            GifCapture.FramesCaptured = captured;
+            SetStatic(typeof(GifCapture), "bufferIndex", captured % 200);
+            Assert.Equal(captured % 200, GifCapture.GetFrameAtTime(0f));
+            Assert.Equal((captured - 1) % 200, GifCapture.GetFrameAtTime(1f));
+        }
+        Assert.Equal(99, GifCapture.GetFrameAtTime(0.5f));
         GifCapture.FramesCaptured = 0;
     }
 
