@@ -227,10 +227,6 @@ namespace UnityEngine
 
 		public override string ToString() { return ToString("F1"); }
 
-		public string ToString(string format)
-		{
-			return "(" + MathFormat.F(x, format) + ", " + MathFormat.F(y, format) + ", "
-				+ MathFormat.F(z, format) + ", " + MathFormat.F(w, format) + ")";
-		}
+		public string ToString(string format) { return new Vector4(x, y, z, w).ToString(format); }
 	}
 }
