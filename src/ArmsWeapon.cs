@@ -185,7 +185,8 @@ public class ArmsWeapon : WeaponBase
 			}
 			else
 			{
-				JALVIRIOSoundManager.GetRandomImpactSound(surfaceType, JALVIRIOSoundManager.SurfaceType.Flesh);
+				JALVIRIOSoundManager.ImpactSound impactSound = JALVIRIOSoundManager.GetRandomImpactSound(surfaceType, JALVIRIOSoundManager.SurfaceType.Flesh);
+				JALVIRIOSoundManager.PlayOneShot(impactSound.audioClip, point, null, impactSound.volume, 50, 1, soundType: JALVIRIOSoundManager.SoundType.Effect);
 			}
 		}
 

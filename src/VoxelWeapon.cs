@@ -575,7 +575,7 @@ public class VoxelWeapon : MonoBehaviour
 			Vector3 tempFwd = transform.forward;
 			Vector3 tempUp = transform.up;
 			transform.position = PreviousPosition;
-			transform.rotation.SetLookRotation(PreviousForward, PreviousUp);
+			transform.rotation = Quaternion.LookRotation(PreviousForward, PreviousUp);
 			Gizmos.matrix = transform.localToWorldMatrix;
 			
 			Gizmos.color = new Color(0.00f, 0.10f, 1.00f, 0.20f);
@@ -592,7 +592,7 @@ public class VoxelWeapon : MonoBehaviour
 			Gizmos.matrix = Matrix4x4.identity;
 			
 			transform.position = tempPos;
-			transform.rotation.SetLookRotation(tempFwd, tempUp);
+			transform.rotation = Quaternion.LookRotation(tempFwd, tempUp);
 		}
 		else
 		{

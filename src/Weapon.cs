@@ -20,7 +20,7 @@ public class Weapon : WeaponBase {
     private const float MinTimeBetweenHitBreakChecks = 1;
 
     private const float MinDistanceForFixPosition = 0.2f;
-    private const float MinDistanceForFixPositionSqr = 0.2f;
+    private const float MinDistanceForFixPositionSqr = MinDistanceForFixPosition * MinDistanceForFixPosition;
 
     public Transform handHold;
     public Transform handHoldEnemy;
@@ -180,7 +180,10 @@ public class Weapon : WeaponBase {
                 continue;
             }
 
-            WeaponChild weaponChild = childColliders[i].gameObject.AddComponent<WeaponChild>();
+            WeaponChild weaponChild = childColliders[i].GetComponent<WeaponChild>();
+            if (!weaponChild) {
+                weaponChild = childColliders[i].gameObject.AddComponent<WeaponChild>();
+            }
             weaponChild.Setup(this);
         }
 
@@ -631,7 +634,7 @@ public class Weapon : WeaponBase {
         if (attemptToFixStabPosition) {
             Vector3 offset = hitPoint - transform.position;
             float dist = offset.sqrMagnitude;
-            if (dist > MinDistanceForFixPosition) {
+            if (dist > MinDistanceForFixPositionSqr) {
                 float distMag = Mathf.Sqrt(dist);
                 float distAddOn = distMag - MinDistanceForFixPosition;
                 transform.position += offset * (distAddOn / distMag);
@@ -702,7 +705,8 @@ public class Weapon : WeaponBase {
                     JALVIRIOSoundManager.PlayOneShot(hitSound, point, null, hitVolume, 50, 1, false, JALVIRIOSoundManager.SoundType.Effect);
                 }
                 else {
-                    JALVIRIOSoundManager.GetRandomImpactSound(surfaceType, JALVIRIOSoundManager.SurfaceType.Flesh);
+                    JALVIRIOSoundManager.ImpactSound impactSound = JALVIRIOSoundManager.GetRandomImpactSound(surfaceType, JALVIRIOSoundManager.SurfaceType.Flesh);
+                    JALVIRIOSoundManager.PlayOneShot(impactSound.audioClip, point, null, impactSound.volume, 50, 1, false, JALVIRIOSoundManager.SoundType.Effect);
                 }
 
                 if (held || thrown) {
@@ -792,7 +796,9 @@ public class Weapon : WeaponBase {
                 }
             }
 
-            successHit = true;
+            if (!stuckIn) {
+                successHit = true;
+            }
         }
 
         return successHit;

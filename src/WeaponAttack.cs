@@ -199,7 +199,10 @@ public class WeaponAttack : MonoBehaviour
             gameObject.layer = LayerMask.NameToLayer("VoxelWeapon");
         }
 
-        InitGlowRenderers();
+        if (glowRenderers == null)
+        {
+            InitGlowRenderers();
+        }
     }
 
     private void OnDestroy()
@@ -984,7 +987,6 @@ public class WeaponAttack : MonoBehaviour
     {
         isAttacking = true;
         hitSomething = false;
-        currentWeapon.PlayWooshSound();
 
         bool startedWoosh = false;
 
