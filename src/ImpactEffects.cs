@@ -19,6 +19,8 @@ public class ImpactEffects : MonoBehaviour
 
 	void OnEnable ()
 	{
+		// Deactivating the object stops PostImpactIgnore before it clears the flag.
+		ignoringSound = false;
 	}
 
    

@@ -216,7 +216,8 @@ public class JALVIRIOSoundSource : MonoBehaviour
 
     IEnumerator CheckForDestroy()
     {
-		int wasPlayCount = playCount;
+		// Each play bumps playCount, so the check of an earlier play on this source goes stale.
+		int wasPlayCount = ++playCount;
 		// Waits the clip length plus one second of scaled time before recycling the source.
 		float t = thisAudioSource.clip.length + 1.0f;
 		while (t > 0.0f)

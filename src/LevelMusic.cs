@@ -116,6 +116,8 @@ public class LevelMusic : MonoBehaviour
 		if (CurrentMusicType != newType)
 		{
 			CurrentMusicType = newType;
+			// A pending ambient start belongs to the type being left.
+			if (Instance) { Instance.StopAllCoroutines(); }
 	
 			if (newType == MusicType.Ambient)
 			{

@@ -34,11 +34,7 @@ public class SoundOcclusionZone : MonoBehaviour
 	
 	protected virtual void OnDisable()
 	{
-		// Unregisters only when a listener was found at enable time.
-		if (soundOcclusionListener)
-		{
-            SoundOcclusionListener.RemoveOcclusionZone(this);
-		}
+		SoundOcclusionListener.RemoveOcclusionZone(this);
 	}
 
 	public void UpdateBounds()

@@ -93,6 +93,28 @@ public class SoundTests : GameTest
         EngineLoop.Run(0.1f, 0.05f);
         Assert.Equal(0f, a.volume);
         Assert.False(s2.enabled || a.enabled);
+
+        JALVIRIOSoundSource placed = Make<JALVIRIOSoundSource>();
+        placed.PlayOnce(beep);
+        EngineLoop.Run(1.5f, 0.1f);
+        placed.PlayOnce(beep);
+        EngineLoop.Run(1.7f, 0.1f);
+        Assert.True(placed.enabled && placed.thisAudioSource.isPlaying && placed.thisAudioSource.volume == 1f);
+    }
+
+    [Fact]
+    public void ImpactsSoundAgainOnceTheObjectIsReused()
+    {
+        GameManager.HasWon = false;
+        SM m = Manager(Library(("Clang", 1f, Clip("clang", 0.2f))));
+        ImpactEffects bottle = Make<ImpactEffects>(i => i.sounds = "Clang");
+        var hit = new Collision { relativeVelocity = Vector3.up, contacts = new[] { new ContactPoint(Vector3.zero, Vector3.up, null, null) } };
+        bottle.SendMessage("OnCollisionEnter", hit);
+        bottle.gameObject.SetActive(false);
+        bottle.gameObject.SetActive(true);
+        EngineLoop.Run(0.5f, 0.1f);
+        bottle.SendMessage("OnCollisionEnter", hit);
+        Assert.Equal(98, Pooled(m));
     }
 
     [Fact]
@@ -122,7 +144,7 @@ public class SoundTests : GameTest
         Manager();
         JALVIRIOSoundSource[] sources = { Make<JALVIRIOSoundSource>(), Make<JALVIRIOSoundSource>() };
         LevelMusic.Music[] pre = Tracks("pre", 3), combat = Tracks("combat", 2);
-        Make<LevelMusic>(l => { l.preCombatMusic = pre; l.combatMusic = combat; l.musicSources = sources; });
+        Make<LevelMusic>(l => { l.preCombatMusic = pre; l.combatMusic = combat; l.ambientMusic = Tracks("ambient", 2); l.musicSources = sources; });
         AudioSource a = sources[0].thisAudioSource, b = sources[1].thisAudioSource;
 
         EngineLoop.Step(0.1f);
@@ -145,6 +167,13 @@ public class SoundTests : GameTest
         EngineLoop.Run(3.2f, 0.1f);
         Assert.True(a.isPlaying);
         Assert.NotSame(fight, a.clip);
+
+        LevelMusic.SetMusicType(LevelMusic.MusicType.Ambient);
+        EngineLoop.Step(0.1f);
+        Assert.False(a.isPlaying);
+        LevelMusic.SetMusicType(LevelMusic.MusicType.Combat);
+        EngineLoop.Run(31f, 0.1f);
+        Assert.Contains(combat, t => t.clip == a.clip);
     }
 
     [Fact]
