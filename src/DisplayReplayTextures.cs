@@ -151,6 +151,9 @@ public class DisplayReplayTextures : MonoBehaviour
         {
             Debug.LogWarning("gfycat Upload failed (1): " + gifUpload.error + " | " + gifUpload.text);
             gifProgressText.text = "gfycat Upload Failed";
+
+            gifUpload.Dispose();
+            gifUpload = null;
         }
         else
         {
@@ -191,12 +194,15 @@ public class DisplayReplayTextures : MonoBehaviour
 
             if (!gifUpload.isDone || !string.IsNullOrEmpty(gifUpload.error) || string.IsNullOrEmpty(gifUpload.text))
             {
-                // On a timeout the request is not disposed and is left running in gifUpload.
+                // On a timeout the request is disposed, which aborts it.
                 if (!gifUpload.isDone)
                 {
                     stage = 2;
                     Debug.LogWarning("gfycat Transcode timed out (2)");
                     gifProgressText.text = "gfycat Transcode Timed Out";
+
+                    gifUpload.Dispose();
+                    gifUpload = null;
                 }
                 else
                 {
@@ -309,14 +315,16 @@ public class DisplayReplayTextures : MonoBehaviour
             Debug.Log("Imgur Upload Complete. " + gifUpload.text);
             gifProgressText.text = "Imgur Upload Complete";
         }
+        gifUpload.Dispose();
+        gifUpload = null;
         uploadingGIF = false;
     }
 
     public void UploadLastGIF()
     {
         // Needs a finished GIF in memory, which only exists once an encode has run since capture
-        // began.
-        if (GameManager.Paused && (GifCapture.CaptureEnabled && GifEncode.PreviousFileStream != null))
+        // began, and no upload already running.
+        if (GameManager.Paused && (GifCapture.CaptureEnabled && GifEncode.PreviousFileStream != null) && !uploadingGIF)
         {
             buttonOpenURL.SetActive(false);
 
@@ -512,11 +520,11 @@ public class DisplayReplayTextures : MonoBehaviour
                     }
                 }
 
-                // On the frame the pause starts, the preview restarts from the start slider's
-                // value.
+                // On the frame the pause starts, the preview restarts from the start of the chosen
+                // range.
                 if (!wasPaused && GameManager.Paused)
                 {
-                    playbackTime = startTime;
+                    playbackTime = actualStartTime;
                 }
                 wasPaused = GameManager.Paused;
             }
@@ -544,7 +552,7 @@ public class DisplayReplayTextures : MonoBehaviour
 
     public void CreateGif()
     {
-        if (GameManager.Paused && (GifCapture.CaptureEnabled && GifCapture.FramesCaptured > 0))
+        if (GameManager.Paused && (GifCapture.CaptureEnabled && GifCapture.FramesCaptured > 0) && !waitingForGifCreation)
         {
             // Same mapping from the scaled range back to 0..1 as in Start, so the GIF covers the
             // frames shown in the preview.

@@ -62,7 +62,12 @@ public class GifCapture : MonoBehaviour
         bool useCompatibility = SystemInfo.graphicsMemorySize < 900;
         SettingsManager.SetDefaultSetting(SettingGIFCapture, !useCompatibility);
         CaptureEnabled = SettingsManager.GetBool(SettingGIFCapture);
+        cleanedUp = false;
 
+        if (textureArray == null)
+        {
+            textureArray = new RenderTexture[TotalCaptureFrames];
+        }
         for (int i = 0; i < TotalCaptureFrames; i++)
         {
             // Creates every buffer even when capture is off; the call just below destroys them
@@ -90,8 +95,8 @@ public class GifCapture : MonoBehaviour
     }
 
     /// <summary>
-    /// Runs from both OnDisable and OnDestroy; the flag makes the second call do nothing. It is
-    /// never cleared, so re-enabling does not arm it again.
+    /// Runs from both OnDisable and OnDestroy; the flag makes the second call do nothing. OnEnable
+    /// clears it, so re-enabling arms it again.
     /// </summary>
     private void CleanUp()
     {
@@ -210,6 +215,7 @@ public class GifCapture : MonoBehaviour
             }
             for (int i = 0; i < TotalCaptureFrames; i++)
             {
+                DestroyImmediate(Instance.textureArray[i]);
                 Instance.textureArray[i] = new RenderTexture(CaptureWidth, CaptureHeight, 0, RenderTextureFormat.ARGB32);
             }
         }
@@ -262,7 +268,7 @@ public class GifCapture : MonoBehaviour
 
     public static int GetLastIndexOfReplay()
     {
-        return FramesCaptured < TotalCaptureFrames ? Mathf.Max(1, FramesCaptured) : bufferIndex - 1;
+        return FramesCaptured < TotalCaptureFrames ? Mathf.Max(0, FramesCaptured - 1) : (bufferIndex + TotalCaptureFrames - 1) % TotalCaptureFrames;
     }
 
     public static Texture2D[] GetTextures(int firstFrame, int lastFrame)

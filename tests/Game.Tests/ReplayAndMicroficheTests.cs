@@ -125,6 +125,19 @@ public class ReplayAndMicroficheTests : GameTest
         Assert.Null(cam.GetRenderTexture(0));
         EngineLoop.Step(0.05f);
         Assert.Same(maker.blankTexture, maker.gifFrameImage.texture);
+
+        maker.ToggleGifCapture();
+        RenderTexture slot = cam.GetRenderTexture(0);
+        GifCapture.EnableGifCapture();
+        Assert.True(slot == null);
+        slot = cam.GetRenderTexture(0);
+        cam.enabled = false;
+        Assert.True(slot == null);
+        cam.enabled = true;
+        slot = cam.GetRenderTexture(0);
+        Assert.NotNull(slot);
+        cam.enabled = false;
+        Assert.True(slot == null);
     }
 
     static string GifFile(string folder) { return Directory.GetFiles(Path.Combine(folder, "Gifs"), "PTTRGif_*.gif").Single(); }
@@ -150,6 +163,8 @@ public class ReplayAndMicroficheTests : GameTest
         maker.CreateGif();
         Assert.Equal("Creating GIF... 0%", maker.gifProgressText.text);
         EngineLoop.Step(0.05f);
+        Texture2D[] copies = GetField<Texture2D[]>(maker, "textures");
+        maker.CreateGif();
         pause.ResumeGame();
         pause.RestartLevel();
         Assert.True(GameManager.Paused);
@@ -163,6 +178,7 @@ public class ReplayAndMicroficheTests : GameTest
         EngineLoop.Step(0.05f);
         Assert.Equal("GIF Created", maker.gifProgressText.text);
         Assert.True(maker.buttonUploadGif.activeSelf);
+        Assert.All(copies, t => Assert.True(t == null));
 
         using (var gif = SixLabors.ImageSharp.Image.Load<Rgba32>(GifFile(DataPath)))
         {
@@ -206,6 +222,7 @@ public class ReplayAndMicroficheTests : GameTest
         while (GifEncode.CreatingGif) EngineLoop.Step(0.05f);
         EngineLoop.Step(0.05f);
 
+        maker.UploadLastGIF();
         maker.UploadLastGIF();
         pause.RestartLevel();
         Assert.Equal(5f, GameManager.LevelTime);
