@@ -68,7 +68,7 @@ public static class BlockMath
 	public static float RGBAToFloat(Vector4 enc)
 	{
 		Vector4 dec = new Vector4(1, FloatToByteRange, RGBAToFloatZConst, RGBAToFloatWConst);
-		return Vector3.Dot(enc, dec);
+		return Vector4.Dot(enc, dec);
 	}
 
 

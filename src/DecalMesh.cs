@@ -40,6 +40,11 @@ public class DecalMesh : MonoBehaviour {
 
 	void OnEnable () {
 		thisMeshFilter = this.GetComponent<MeshFilter> ();
+		// The meshes of an earlier enable that the filter does not show are released.
+		if (meshA != null && meshA != thisMeshFilter.sharedMesh)
+			Destroy (meshA);
+		if (meshB != null && meshB != thisMeshFilter.sharedMesh)
+			Destroy (meshB);
 		// Reuses a mesh already on the filter, emptied, instead of allocating a new one; meshB is
 		// always created here.
 		meshA = thisMeshFilter.sharedMesh;
@@ -59,7 +64,7 @@ public class DecalMesh : MonoBehaviour {
 	/// <summary>
 	/// Adds room for 1000 vertices and 3000 indices per call, up to MaxVertices: from 63000 the
 	/// step to 64000 is allowed, and from 64000 it fails. Once it fails, atCapacity stays set and
-	/// every later CreateDecal returns at once.
+	/// every later CreateDecal returns at once, until Clear Decal.
 	/// </summary>
 	bool GrowArrays () {
 		int newVertexCapacity = currentVertexArrayLength + 1000;
@@ -91,6 +96,9 @@ public class DecalMesh : MonoBehaviour {
 
 		// Triangle indices are usually 3 * vertices.
 		triangles = new int[3000];
+		atCapacity = false;
+		meshA.Clear ();
+		meshB.Clear ();
 	}
 
 	[ContextMenu("Create Decal")]
@@ -133,7 +141,8 @@ public class DecalMesh : MonoBehaviour {
 		// Falls back to a MeshCollider's mesh when there is no MeshFilter or it has no mesh.
 		if (thisMesh == null) {
 			MeshCollider thisColliderMesh = otherObject.GetComponent<MeshCollider> ();
-			thisMesh = thisColliderMesh.sharedMesh;
+			if (thisColliderMesh != null)
+				thisMesh = thisColliderMesh.sharedMesh;
 		}
 		if (thisMesh == null) {
 			return;
@@ -171,7 +180,7 @@ public class DecalMesh : MonoBehaviour {
 
 			// Only xyz is transformed; w is kept, since it holds the handedness of the tangent
 			// frame.
-			Vector4 tangentOriginal = thisTangents[thisTriangles[i]];
+			Vector4 tangentOriginal = thisTangents.Length > 0 ? thisTangents[thisTriangles[i]] : Vector4.zero;
 			tangentXYZ.x = tangentOriginal.x;
 			tangentXYZ.y = tangentOriginal.y;
 			tangentXYZ.z = tangentOriginal.z;
@@ -427,6 +436,7 @@ public class DecalMesh : MonoBehaviour {
 	/// Returns 0 with FaceNone when no face lies ahead.
 	/// </summary>
 	float IntersectRayKnown (Vector3 rayOrigin, Vector3 rayDirection, out int faceHit) {
+		Array.Clear (times, 0, times.Length);
 		if (rayDirection.x != 0f) {
 			float invDir = 1f / rayDirection.x;
 			times [FaceNX] = (-0.5f - rayOrigin.x) * invDir;

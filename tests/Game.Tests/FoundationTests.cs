@@ -101,6 +101,8 @@ public class FoundationTests : GameTest
     {
         foreach (float v in new[] { 0.3f, 0.71f, 0.05f })
             Assert.Equal(v, BlockMath.RGBAToFloat(BlockMath.FloatToRGBA(v)), 4);
+        // The w channel counts too: it carries the finest part of the value.
+        Assert.Equal(1.0 / 160581375.0, BlockMath.RGBAToFloat(new Vector4(0f, 0f, 0f, 1f)), 12);
         Assert.Equal(new Vector3(-1f, 0f, 2f), BlockMath.FloorVector3(new Vector3(-0.5f, 0.2f, 2.9f)));
 
         Assert.Equal(25f, JALVIRIOMath.DistanceXZSqr(new Vector3(1f, 5f, 2f), new Vector3(4f, -3f, 6f)));
@@ -158,6 +160,31 @@ public class FoundationTests : GameTest
         decal.CreateDecal(target.transform, Vector3.zero, Quaternion.identity, new Vector3(1f, 1f, 2f));
         Vector4 tangent = decal.GetComponent<MeshFilter>().sharedMesh.tangents[4];
         Assert.True((decal.transform.TransformDirection(tangent) - target.transform.right).magnitude < 1e-4f);
+
+        // A wall with no tangent data, and an edge along the box's y axis: that edge is cut where it
+        // leaves at y = 0.5, not at the x face time of the other edge's ray.
+        target.transform.rotation = Quaternion.identity;
+        mesh.vertices = new[] { new Vector3(0.3f, 0f, 0.5f), new Vector3(2f, 0.2f, 0.5f), new Vector3(0.3f, 2f, 0.5f) };
+        mesh.tangents = new Vector4[0];
+        decal.CreateDecal(target.transform, Vector3.zero, Quaternion.identity, Vector3.one);
+        Mesh third = decal.GetComponent<MeshFilter>().sharedMesh;
+        Vector3 cut = decal.transform.InverseTransformPoint(new Vector3(0.3f, 0.5f, 0.5f));
+        Assert.Contains(third.vertices, v => (v - cut).magnitude < 1e-4f);
+
+        // An object with neither a mesh nor a mesh collider gets no decal; what is shown stays.
+        decal.CreateDecal(new GameObject("Bare").transform, Vector3.zero, Quaternion.identity, Vector3.one);
+        Assert.Same(third, decal.GetComponent<MeshFilter>().sharedMesh);
+
+        // Filled to capacity, Clear Decal empties what is shown and lets decals be made again.
+        mesh.vertices = new[] { new Vector3(0f, 0f, 0.5f), new Vector3(0.1f, 0f, 0.5f), new Vector3(0f, 0.1f, 0.5f) };
+        mesh.triangles = Enumerable.Repeat(new[] { 0, 1, 2 }, 22000).SelectMany(t => t).ToArray();
+        decal.CreateDecal(target.transform, Vector3.zero, Quaternion.identity, Vector3.one);
+        decal.SendMessage("ClearMesh");
+        Assert.Empty(decal.GetComponent<MeshFilter>().sharedMesh.vertices);
+        mesh.triangles = new[] { 0, 1, 2 };
+        decal.CreateDecal(target.transform, Vector3.zero, Quaternion.identity, Vector3.one);
+        Vector3 corner = decal.transform.InverseTransformPoint(new Vector3(0.1f, 0f, 0.5f));
+        Assert.True((decal.GetComponent<MeshFilter>().sharedMesh.vertices[1] - corner).magnitude < 1e-4f);
     }
 
     [Fact]
