@@ -1340,6 +1340,7 @@ public class Enemy : MonoBehaviour, IEnemyTarget
         // The weapon may have been taken or destroyed during the animation delay.
         if (weaponToPickUp == null || weaponToPickUp.characterHolding != null)
         {
+            pickingUpWeapon = false;
             yield break;
         }
 
@@ -2731,7 +2732,7 @@ public class Enemy : MonoBehaviour, IEnemyTarget
                 NavMeshHit hit;
                 if (NavMesh.SamplePosition(destination, out hit, 2, -1))
                 {
-                    if (!navMeshAgent.CalculatePath(destination, path))
+                    if (!navMeshAgent.CalculatePath(hit.position, path))
                     {
                         setDestination = false;
                         Debug.DrawLine(transform.position, transform.position + Vector3.up * 5, Color.yellow, 0.2f);

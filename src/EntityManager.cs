@@ -478,6 +478,7 @@ public class EntityManager : MonoBehaviour
                 if (weapon.isHighlighted)
                 {
                     UnhighlightNearbyWeapon(weapon);
+                    weapon.isHighlighted = true;
                 }
                 else
                 {

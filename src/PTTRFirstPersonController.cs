@@ -544,7 +544,7 @@ public class PTTRFirstPersonController : MonoBehaviour
             Rigidbody body = hit.collider.attachedRigidbody;
 
             //dont move the rigidbody if the character is on top of it
-            if ((m_CollisionFlags & CollisionFlags.Below) != 0)
+            if (Vector3.Angle(hit.normal, Vector3.up) < m_CharacterController.slopeLimit)
             {
                 return;
             }

@@ -602,8 +602,10 @@ public class Player : MonoBehaviour, IEnemyTarget {
             yield return null;
         }
 		
-        colourGrading.LutBlendTexture = colourGradingShockwave;
-        colourGrading.BlendAmount = 1f;
+        if (!raging) {
+            colourGrading.LutBlendTexture = colourGradingShockwave;
+            colourGrading.BlendAmount = 1f;
+        }
 
         t = SmiteTimeScale;
 
@@ -642,7 +644,7 @@ public class Player : MonoBehaviour, IEnemyTarget {
 			if (t < 0f) t = 0f;
 			float intensity = t * push1Recip;
 			intensity = Mathf.Pow(intensity, 3.0f);
-			colourGrading.BlendAmount = intensity;
+			if (!raging) colourGrading.BlendAmount = intensity;
 			weaponAttack.SetGlowRenderers(intensity * 200f);
 			yield return null;
         }

@@ -64,7 +64,7 @@ public class PunchingBagChain : MonoBehaviour {
 						if (links[i])
 						{
 							links[i].position = topPosition + (vectorBetween * (numLinksRecip * i));
-							links[i].LookAt(links[i + 1].position);
+							links[i].LookAt(topPosition + (vectorBetween * (numLinksRecip * (i + 1))));
 							links[i].Rotate(90f, 0f, 0f, Space.Self);
 
 							if (flip)

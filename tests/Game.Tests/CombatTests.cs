@@ -358,6 +358,11 @@ public class CombatTests : GameTest
         Assert.Equal(2f, body.position.z, 1);
         Assert.True(Played("FootstepCarpet"));
         Assert.NotEqual(0f, cam.transform.localPosition.x);
+        // Walking into a loose crate on the floor pushes it (the engine reports the side contact).
+        var crate = Make<BoxCollider>(b => { b.gameObject.AddComponent<Rigidbody>(); b.transform.position = body.position + new Vector3(0f, -0.35f, 1f); });
+        player.SendMessage("OnControllerColliderHit", new ControllerColliderHit { collider = crate, point = crate.transform.position + new Vector3(0f, 0f, -0.5f), normal = Vector3.back });
+        Assert.True(crate.attachedRigidbody.velocity.z > 0.3f);
+        UnityEngine.Object.Destroy(crate.gameObject);
         Key(KeyCode.LeftShift, true);
         Run(0.5f);
         Assert.Equal(6f, body.position.z, 1);

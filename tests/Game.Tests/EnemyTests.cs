@@ -377,6 +377,16 @@ public class EnemyTests : GameTest
         first.Kill();
         EngineLoop.Step(Dt);
         Assert.True(near.characterHolding == null && !near.claimed && !near.held && near.transform.parent == null);
+
+        // A weapon destroyed during the pickup animation: the enemy goes on to pick up the next one.
+        Weapon gone = MakeWeapon(new Vector3(31f, 0f, 30f));
+        Enemy third = MakeEnemy(new Vector3(30f, 0f, 30f), angry);
+        RunUntil(() => Trigger(third, "PickUpLow"), 20f);
+        UnityEngine.Object.Destroy(gone.gameObject);
+        EngineLoop.Run(1f, Dt);
+        Weapon next = MakeWeapon(new Vector3(30f, 0f, 31f));
+        RunUntil(() => next.characterHolding != null, 20f);
+        Assert.Same(third, next.characterHolding);
     }
 
     static T Anim<T>(Action<T> setup = null) where T : EnemyNonCombatAnimation

@@ -173,6 +173,8 @@ public class FoundationTests : GameTest
         bottom.position = new Vector3(0f, -4f, 0f);
         Transform[] links = Enumerable.Range(0, 4).Select(i => new GameObject("Link" + i).transform).ToArray();
         Make<PunchingBagChain>(c => { c.topConnection = top; c.bottomConnection = bottom; c.links = links; });
+        Transform[] flail = Enumerable.Range(0, 4).Select(i => i == 2 ? null : new GameObject("Flail" + i).transform).ToArray();
+        Make<PunchingBagChain>(c => { c.topConnection = bottom; c.bottomConnection = top; c.links = flail; c.nunchucks = true; });
 
         EngineLoop.Run(0.5f, 0.05f);
 
@@ -180,6 +182,7 @@ public class FoundationTests : GameTest
         Assert.Equal(45f, roll.eulerAngles.z, 2);
         Assert.True((thing.forward - Vector3.right).magnitude < 1e-4f);
         for (int i = 0; i < 4; i++) Assert.Equal(-i, links[i].position.y, 4);
+        foreach (int i in new[] { 0, 1, 3 }) Assert.Equal(i - 4f, flail[i].position.y, 4);
     }
 
     [Fact]

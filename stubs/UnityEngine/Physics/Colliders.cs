@@ -100,9 +100,9 @@ namespace UnityEngine
     public class ControllerColliderHit
     {
         public CharacterController controller { get; internal set; }
-        public Collider collider { get; internal set; }
-        public Vector3 point { get; internal set; }
-        public Vector3 normal { get; internal set; }
+        public Collider collider { get; set; }
+        public Vector3 point { get; set; }
+        public Vector3 normal { get; set; }
     }
 
     /// <summary>An upright capsule; a downward Move stops on top of the solid collider bounds it would pass into.</summary>
@@ -113,12 +113,14 @@ namespace UnityEngine
         Vector3 centerValue = Vector3.zero;
         float radiusValue = 0.5f;
         float heightValue = 2f;
+        float slopeLimitValue = 45f;
         bool isGroundedValue;
         Vector3 velocityValue;
 
         public Vector3 center { get { return centerValue; } set { centerValue = value; } }
         public float radius { get { return radiusValue; } set { radiusValue = value; } }
         public float height { get { return heightValue; } set { heightValue = value; } }
+        public float slopeLimit { get { return slopeLimitValue; } set { slopeLimitValue = value; } }
         public bool isGrounded { get { return isGroundedValue; } }
         public Vector3 velocity { get { return velocityValue; } }
 
