@@ -26,7 +26,7 @@ public class DebugInfo : MonoBehaviour
             {
                 this.text.enabled = false;
             }
-            else if (!this.text.enabled)
+            else
             {
                 this.text.text = InfoText;
                 this.text.enabled = true;

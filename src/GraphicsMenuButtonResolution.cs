@@ -29,6 +29,11 @@ public class GraphicsMenuButtonResolution : GraphicsMenuButton
 
 		// Reads element 0 unconditionally, so an empty Screen.resolutions list throws here.
 		Resolution _resolutionToCompare = supportedResolutions [0];
+		// A single resolution never reaches the loop, so it is added here.
+		if (_resolutionCount == 1)
+		{
+			_reducedResolutions.Add (_resolutionToCompare);
+		}
 		for (int j = 1; j < _resolutionCount; j++)
 		{
 			Resolution _resolution = supportedResolutions [j];
@@ -44,6 +49,10 @@ public class GraphicsMenuButtonResolution : GraphicsMenuButton
 					{
 						_reducedResolutions.Add (_resolutionToCompare);
 					}
+				}
+				else if (j == _resolutionCount - 1)
+				{
+					_reducedResolutions.Add (_resolutionToCompare);
 				}
 			}
 			else

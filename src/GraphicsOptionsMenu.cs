@@ -66,6 +66,17 @@ public class GraphicsOptionsMenu : SettingsUI
 	{
 		// Show settings and update settings lists...
 		base.OnEnable ();
+		// The buttons are built once, since the template now holds the resolution component; a
+		// later enable only refreshes them from the current settings.
+		if (graphicsMenuButtons != null)
+		{
+			for (int i = 0; i < graphicsMenuButtons.Length; i++)
+			{
+				graphicsMenuButtons [i].Init ();
+			}
+			CancelChanges ();
+			return;
+		}
 		int _numGraphicsOptions = graphicsOptions.Length;
 		graphicsMenuButtons = new GraphicsMenuButton[_numGraphicsOptions];
 
@@ -182,7 +193,7 @@ public class GraphicsOptionsMenu : SettingsUI
 
 		// Acts only on the frame the stick crosses the 0.2 dead zone, so holding it steps one
 		// option rather than one per frame.
-		if (Mathf.Abs (_selectedObjectHorizontalInput) > 0.2f &&
+		if (_selectedObject && Mathf.Abs (_selectedObjectHorizontalInput) > 0.2f &&
 		    Mathf.Abs (previousHorizontalInput) <= 0.2f)
 		{
 			if (_selectedObjectHorizontalInput < -0.2f)

@@ -42,13 +42,16 @@ public class MicroficheHighlighting : MonoBehaviour
     {
         highlightedButton = null;
 
-        // Copies the assigned materials so emission changes never alter the shared assets; they
-        // are freed in OnDestroy.
-        optionsHighlightedMaterial = new Material(optionsHighlightedMaterial);
-        exitHighlightedMaterial = new Material(exitHighlightedMaterial);
-        prevHighlightedMaterial = new Material(prevHighlightedMaterial);
-        nextHighlightedMaterial = new Material(nextHighlightedMaterial);
-        playHighlightedMaterial = new Material(playHighlightedMaterial);
+        // Copies the assigned materials once so emission changes never alter the shared assets;
+        // they are freed in OnDestroy.
+        if (!createdMaterials)
+        {
+            optionsHighlightedMaterial = new Material(optionsHighlightedMaterial);
+            exitHighlightedMaterial = new Material(exitHighlightedMaterial);
+            prevHighlightedMaterial = new Material(prevHighlightedMaterial);
+            nextHighlightedMaterial = new Material(nextHighlightedMaterial);
+            playHighlightedMaterial = new Material(playHighlightedMaterial);
+        }
         
         // The emission keyword must be enabled or the _EmissionColor pulse has no visible effect.
         optionsHighlightedMaterial.EnableKeyword("_EMISSION");
@@ -57,8 +60,7 @@ public class MicroficheHighlighting : MonoBehaviour
         nextHighlightedMaterial.EnableKeyword("_EMISSION");
         playHighlightedMaterial.EnableKeyword("_EMISSION");
 
-        // OnEnable can run again after a disable, which copies the copies and leaves the earlier
-        // ones undestroyed; OnDestroy frees only the last set.
+        // A later enable after a disable keeps this set, which OnDestroy frees.
         createdMaterials = true;
 
         EmissiveColourID = Shader.PropertyToID("_EmissionColor");

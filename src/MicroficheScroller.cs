@@ -453,8 +453,9 @@ public class MicroficheScroller : MonoBehaviour
 
             if (i == (numZooms - 1))
             {
-                // The last zoom always returns to scale 1.
+                // The last zoom always returns to scale 1, and the knob turns that way.
                 endScale = Vector3.one;
+                rotateAmount = Mathf.Sign(endScale.x - startScale.x) * Mathf.Abs(rotateAmount);
             }
 
             while (t > 0.0f)

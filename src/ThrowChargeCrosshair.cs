@@ -17,6 +17,7 @@ public class ThrowChargeCrosshair : MonoBehaviour
 	void OnEnable()
 	{
 		crosshairImage = GetComponent<Image>();
+		fadeAmount = 0f;
 		imageColour.a = 0f;
 		crosshairImage.color = imageColour;
 	}

@@ -213,8 +213,10 @@ public class FoundationTests : GameTest
         Assert.Equal("a", text.text);
         Assert.True(info.enabled);
         Assert.Equal("saved", info.text);
+        DebugInfo.ShowInfo("loaded", 0.5f);
 
         EngineLoop.Run(0.1f, 0.05f);
+        Assert.Equal("loaded", info.text);
         Assert.Equal(0.5f, GetField<float>(shockwave, "t"), 3);
         Assert.True((Vector3.Lerp(new Vector3(0.3f, 0.3f, 0.3f), new Vector3(20f, 20f, 20f), 0.25f) - shockwave.transform.localScale).magnitude < 1e-3f);
         Assert.Equal(0.375f, wave.GetFloat("_ImpactIntensity"), 3);

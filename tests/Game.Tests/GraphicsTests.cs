@@ -94,6 +94,11 @@ public class GraphicsTests : GameTest
             qualityLevels = id == Shadows ? new[] { 2, 1, 0 } : Enumerable.Range(0, names.Length).ToArray() };
     }
 
+    static Resolution Mode(int width, int height)
+    {
+        return new Resolution { width = width, height = height, refreshRate = 60 };
+    }
+
     [Fact]
     public void OptionsPanelStagesChangesStepsPresetsAndTakesInput()
     {
@@ -166,6 +171,21 @@ public class GraphicsTests : GameTest
         Assert.Equal((1600, 900, false), (Screen.width, Screen.height, Screen.fullScreen));
         Assert.False(GraphicsManager.UseDynamicOptimiser);
         Assert.True(menu.closeButton.activeSelf && !menu.applyButton.activeSelf);
+
+        GraphicsManager.SetGraphicsOptionQuality(Shadows, 2);
+        EngineLoop.SetResolutions(Mode(1280, 720), Mode(1600, 900), Mode(1600, 900));
+        menu.gameObject.SetActive(false);
+        menu.gameObject.SetActive(true);
+        EngineLoop.Step(Dt);
+        Assert.Equal(rows, panel.GetComponentsInChildren<GraphicsMenuButton>());
+        Assert.Equal(new[] { "1600x900 16:9", "WINDOWED", "OFF", "ON" }, rows.Select(r => r.buttonText.text));
+        Assert.Equal(new[] { "1280x720 16:9", "1600x900 16:9" }, rows[0].graphicsMenuOption.qualityLevelName);
+        EngineLoop.SetResolutions(Mode(1600, 900));
+        menu.gameObject.SetActive(false);
+        menu.gameObject.SetActive(true);
+        rows[1].buttonRight.onClick.Invoke();
+        menu.ApplyChanges();
+        Assert.Equal((1600, 900, true), (Screen.width, Screen.height, Screen.fullScreen));
 
         DynamicOptimiser.OptimisationLevel = 3;
         var tick = Make<GraphicsMenuButtonDynamicOptimsation>(t => t.tickImage = Make<Image>());

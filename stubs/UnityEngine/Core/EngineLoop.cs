@@ -143,6 +143,8 @@ namespace UnityEngine
         public static void SetMousePosition(Vector3 position) { mousePosition = position; }
         /// <summary>Sets a legacy input axis such as "Mouse X", "Mouse Y" or "Mouse ScrollWheel".</summary>
         public static void SetAxis(string name, float value) { axes[name] = value; }
+        /// <summary>Sets the display modes the platform reports in Screen.resolutions.</summary>
+        public static void SetResolutions(params Resolution[] modes) { Screen.supported = modes; }
         /// <summary>Sends OnApplicationFocus to every active script, as the engine does when the window gains or loses focus.</summary>
         public static void SetFocus(bool focus) { foreach (MonoBehaviour mb in ActiveBehaviours()) CallMessage(mb, "OnApplicationFocus", focus); }
 

@@ -240,12 +240,13 @@ namespace UnityEngine
 
     public static class Screen
     {
-        static readonly Resolution[] supported =
+        static readonly Resolution[] standard =
         {
             new Resolution { width = 1280, height = 720, refreshRate = 60 },
             new Resolution { width = 1600, height = 900, refreshRate = 60 },
             new Resolution { width = 1920, height = 1080, refreshRate = 60 },
         };
+        internal static Resolution[] supported = standard;
         public static int width { get; private set; } = 1920;
         public static int height { get; private set; } = 1080;
         public static bool fullScreen { get; set; } = true;
@@ -254,7 +255,7 @@ namespace UnityEngine
         public static Resolution currentResolution { get { return new Resolution { width = width, height = height, refreshRate = 60 }; } }
         public static void SetResolution(int w, int h, bool full) { width = w; height = h; fullScreen = full; }
         public static void SetResolution(int w, int h, bool full, int preferredRefreshRate) { SetResolution(w, h, full); }
-        static void ResetStatics() { width = 1920; height = 1080; fullScreen = true; }
+        static void ResetStatics() { width = 1920; height = 1080; fullScreen = true; supported = standard; }
     }
 
     public enum CursorLockMode { None, Locked, Confined }
