@@ -201,6 +201,11 @@ public class AdvancedLight : MonoBehaviour {
 		}
 
 		SetupProbeLight(true);
+
+		// Start has run, so a re-enabled light restarts the updates that Cleanup stopped.
+		if (dynamicShadowsRoutine != null) {
+			dynamicShadowsRoutine = StartCoroutine(UpdateDynamicShadowMap());
+		}
 	}
 
 	public void ConfigureSpecificRenderers () {
@@ -285,6 +290,7 @@ public class AdvancedLight : MonoBehaviour {
 		}
 	}
 	private CommandBuffer dynamicShadowsCBuffer;
+	private Coroutine dynamicShadowsRoutine;
 	private IEnumerator Start () {
 		// Defers the first shadow render by one frame after Start.
 		yield return null;
@@ -296,7 +302,7 @@ public class AdvancedLight : MonoBehaviour {
 		}
 
 		if (autoRenderDynamicShadows) {
-			StartCoroutine(UpdateDynamicShadowMap());
+			dynamicShadowsRoutine = StartCoroutine(UpdateDynamicShadowMap());
 		}
 	}
 
@@ -330,7 +336,11 @@ public class AdvancedLight : MonoBehaviour {
 		}
 		dynamicShadowRT = null;
 
-		StopCoroutine(UpdateDynamicShadowMap());
+		if (dynamicShadowsRoutine != null) {
+			StopCoroutine(dynamicShadowsRoutine);
+		}
+		// The dynamic map is gone, so a re-enabled light renders it in full again.
+		forceDynamicRenderNextFrame = true;
 	}
 
 	public void DeleteShadowMaps () {
@@ -370,7 +380,7 @@ public class AdvancedLight : MonoBehaviour {
 				}
 			}
 
-			if (useBakedShadowMap) {
+			if (useDynamicShadowMap) {
 				if (forceDynamicRenderNextFrame) {
 					RenderDynamicShadowMap(63,true);
 					forceDynamicRenderNextFrame = false;
@@ -440,11 +450,11 @@ public class AdvancedLight : MonoBehaviour {
 					drawFace = 0;
 				} else {
 					// Steps to the next face bit set in dynamicMapFaces, wrapping after 32
-					// (NegativeZ) back to 1. Example: faces 17 (PositiveX|PositiveZ) cycles 1, 16,
-					// 1, 16.
+					// (NegativeZ), or from 0 after an empty mask, back to 1. Example: faces 17
+					// (PositiveX|PositiveZ) cycles 1, 16, 1, 16.
 					while (true) {
 						drawFace <<= 1;
-						if (drawFace > 32) {
+						if (drawFace > 32 || drawFace == 0) {
 							drawFace = 1;
 						}
 						if ((dMap & drawFace) != 0) break;

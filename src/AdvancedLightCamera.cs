@@ -71,6 +71,7 @@ public class AdvancedLightCamera : MonoBehaviour
 			if(cullingGroup != null)
 			{
 				cullingGroup.Dispose();
+				cullingGroup = null;
 			}
 		}
 	}
@@ -83,6 +84,12 @@ public class AdvancedLightCamera : MonoBehaviour
 	{
 		if(AdvancedLightRenderer.Instance && cullLights)
 		{
+			// Culling switched on after Init: set up again as a fresh enable would.
+			if(cullingGroup == null)
+			{
+				CleanedUp();
+				Init();
+			}
 			int count = AdvancedLightRenderer.Instance.m_Lights.Count;
 			for(int i=0;i<count;i++)
 			{

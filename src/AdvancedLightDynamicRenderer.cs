@@ -82,6 +82,17 @@ public class AdvancedLightDynamicRenderer : MonoBehaviour
 		{
 			DestroyImmediate(frustumMesh);
 		}
+		// OnEnable makes new trigger children, so the old ones go with the mesh.
+		if(childTriggers != null)
+		{
+			for(int i=0;i<6;i++)
+			{
+				if(childTriggers[i] != null)
+				{
+					Destroy(childTriggers[i].gameObject);
+				}
+			}
+		}
 	}
 
 	public void CreateFrustumMesh()

@@ -12,14 +12,19 @@ public class AdvancedLightDynamicTrigger : MonoBehaviour
 	
 	void OnEnable()
 	{
-		meshCollider = gameObject.AddComponent<MeshCollider>();
+		// OnEnable runs again when the light is reactivated; the collider and body made the first
+		// time are kept.
+		if(meshCollider == null)
+			meshCollider = gameObject.AddComponent<MeshCollider>();
 		// Unity requires convex mesh colliders for triggers.
 		meshCollider.convex = true;
 		meshCollider.isTrigger = true;
 
 		// Trigger events need a Rigidbody on one side. Freezing every axis keeps physics from
 		// moving the child away from the light.
-		Rigidbody rigidbody = gameObject.AddComponent<Rigidbody>();
+		Rigidbody rigidbody = GetComponent<Rigidbody>();
+		if(rigidbody == null)
+			rigidbody = gameObject.AddComponent<Rigidbody>();
 		rigidbody.constraints = RigidbodyConstraints.FreezeRotationX | RigidbodyConstraints.FreezeRotationY | RigidbodyConstraints.FreezeRotationZ | RigidbodyConstraints.FreezePositionX | RigidbodyConstraints.FreezePositionY | RigidbodyConstraints.FreezePositionZ;
 		rigidbody.useGravity = false;
 	}

@@ -94,6 +94,22 @@ public class AdvancedLightRenderer : MonoBehaviour
 		}
 
 		GraphicsManager.RegisterResolutionChangedCallback(ResolutionChanged);
+
+		// Cleanup took the buffers off the cameras, which stay registered: put them back and
+		// rebuild them, and let the next disable clean up again.
+		if(cleanedup)
+		{
+			cleanedup = false;
+			for(int i=0;i<m_Cameras.Count;i++)
+			{
+				if(m_Cameras[i])
+				{
+					m_Cameras[i].AddCommandBuffer(CameraEvent.AfterLighting, m_CameraData[i].m_AfterLighting);
+					m_Cameras[i].AddCommandBuffer(CameraEvent.BeforeForwardAlpha, m_CameraData[i].m_BeforeAlpha);
+				}
+			}
+			Modified = true;
+		}
 	}
 
 	public void OnDisable()
@@ -308,8 +324,9 @@ public class AdvancedLightRenderer : MonoBehaviour
 					continue;
 				}
 
-				// Culled is set by whichever camera's culling event came last.
-				if(aLight.Culled || !aLight.isActiveAndEnabled)
+				// Culled follows whichever camera's culling event came last, so each camera culls
+				// for itself below.
+				if(!aLight.isActiveAndEnabled)
 				{
 					continue;
 				}

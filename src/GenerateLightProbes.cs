@@ -30,10 +30,9 @@ public class GenerateLightProbes : MonoBehaviour
 
 		// Zones are taken as 8 units wide and 4 tall. For example, 10 zones with 4-unit spacing
 		// give 80/4+1 = 21 probes, which covers both edges.
-		int numProbesX = octree.numZonesX * 8 / (int)distanceBetweenProbesXZ + 1;
-		int numProbesZ = octree.numZonesZ * 8 / (int)distanceBetweenProbesXZ + 1;
-		// A spacing below 1 is cast to int 0 and causes a divide by zero.
-		int numProbesY = octree.numZonesY * 4 / (int)distanceBetweenProbesY + 1;
+		int numProbesX = (int)(octree.numZonesX * 8 / distanceBetweenProbesXZ) + 1;
+		int numProbesZ = (int)(octree.numZonesZ * 8 / distanceBetweenProbesXZ) + 1;
+		int numProbesY = (int)(octree.numZonesY * 4 / distanceBetweenProbesY) + 1;
 
 		int totalProbes = numProbesX * numProbesY * numProbesZ;
 

@@ -15,6 +15,10 @@ public class MotionBlurSettings : MonoBehaviour
 		MotionBlurSettingChanged(null, GraphicsManager.GetGraphicsOptionQuality(GraphicsManager.MotionBlur));
 	}
 
+	void OnDisable() {
+		GraphicsManager.RemoveQualityChangeHandler(GraphicsManager.MotionBlur, MotionBlurSettingChanged);
+	}
+
 	void OnDestroy() {
 		GraphicsManager.RemoveQualityChangeHandler(GraphicsManager.MotionBlur, MotionBlurSettingChanged);
 	}

@@ -30,8 +30,8 @@ public class SetupLights : MonoBehaviour
 		Light[] sceneLights = FindObjectsOfType<Light>();
 		for(int iLight = 0; iLight < sceneLights.Length; ++iLight)
 		{
-			// XOR flips layer 4 instead of setting it, so each run reverses the last.
-			sceneLights[iLight].cullingMask ^= (1 << 4);
+			// Clears layer 4, so running the setup again leaves the masks as they are.
+			sceneLights[iLight].cullingMask &= ~(1 << 4);
 		}
 
 		AdvancedLight[] lights = FindObjectsOfType<AdvancedLight>();

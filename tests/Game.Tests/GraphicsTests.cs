@@ -271,8 +271,21 @@ public class GraphicsTests : GameTest
         ahead.GetComponent<AdvancedLightCamera>().CullingGroupStateChanged(default(CullingGroupEvent));
         EngineLoop.Run(0.1f);
         Assert.True(lit.Culled);
-        Assert.Equal(1, Draws(ahead).Count(c => c.Name == "DrawMesh"));
-        Assert.Equal(1, Draws(behind).Count(c => c.Name == "DrawMesh"));
+        // The event came from ahead; behind's own group still sees lit, so it still draws it.
+        Assert.Equal(2, Draws(behind).Count(c => c.Name == "DrawMesh"));
+
+        renderer.enabled = false;
+        renderer.enabled = true;
+        EngineLoop.Run(0.1f);
+        Assert.Equal(2, Draws(ahead).Count(c => c.Name == "DrawMesh"));
+        renderer.enabled = false;
+        Assert.Empty(ahead.GetCommandBuffers(CameraEvent.AfterLighting));
+        renderer.enabled = true;
+
+        AdvancedLightCamera late = Make<AdvancedLightCamera>(c => c.cullLights = false);
+        late.cullLights = true;
+        EngineLoop.Run(0.1f);
+        Assert.Equal(2, Draws(late.GetComponent<Camera>()).Count(c => c.Name == "DrawMesh"));
     }
 
     static MeshRenderer Box(Vector3 position, int layer)
@@ -304,6 +317,7 @@ public class GraphicsTests : GameTest
         EngineLoop.Run(0.1f);
 
         ContextMenu(setup, "Do Setup");
+        ContextMenu(setup, "Do Setup");
         Assert.Equal(-1 ^ 16, plain.cullingMask);
         Assert.Equal(AdvancedLight.ShadowCubemapFace.PositiveX | AdvancedLight.ShadowCubemapFace.NegativeZ, near.dynamicMapFaces);
         Assert.Equal(new Renderer[] { right, back }, near.drawSpecificRenderers);
@@ -321,6 +335,27 @@ public class GraphicsTests : GameTest
         Assert.NotEmpty(meshes);
         Assert.All(meshes, c => Assert.NotNull(c.Arguments[2]));
 
+        near.enabled = false;
+        EngineLoop.Run(0.1f);
+        near.enabled = true;
+        Graphics.Commands.Clear();
+        EngineLoop.Run(2.5f);
+        Assert.Equal(6, Graphics.Commands.Where(c => c.Name == "SetRenderTarget").Select(c => c.Arguments[2]).Distinct().Count());
+        right.transform.position = new Vector3(4f, 0.5f, 0f);
+        Graphics.Commands.Clear();
+        EngineLoop.Run(0.1f);
+        Assert.Contains(Graphics.Commands, c => c.Name == "SetRenderTarget" && c.Arguments[2].Equals(CubemapFace.PositiveX));
+
+        near.cycleDynamicFaceRendering = true;
+        near.dynamicMapFaces = AdvancedLight.ShadowCubemapFace.None;
+        EngineLoop.Run(0.1f);
+        near.dynamicMapFaces = AdvancedLight.ShadowCubemapFace.NegativeZ;
+        back.transform.position = new Vector3(0f, 0.5f, -5f);
+        Graphics.Commands.Clear();
+        // Run elsewhere, so that a hung face cycle fails the test instead of stopping the run.
+        Assert.True(System.Threading.Tasks.Task.Run(() => EngineLoop.Run(0.1f)).Wait(10000));
+        Assert.Contains(Graphics.Commands, c => c.Name == "SetRenderTarget" && c.Arguments[2].Equals(CubemapFace.NegativeZ));
+
         SetStatic(typeof(Octree), "HasSetup", false);
         Make<Octree>(o => { o.transform.position = new Vector3(10f, 0f, 20f); o.numZonesX = 2; o.numZonesY = 1; o.numZonesZ = 1; });
         GenerateLightProbes generator = Make<GenerateLightProbes>();
@@ -336,6 +371,21 @@ public class GraphicsTests : GameTest
     }
 
     [Fact]
+    public void DynamicShadowRendererKeepsOneTriggerPerFaceWhenItsLightIsReactivated()
+    {
+        NewGraphicsManager();
+        AdvancedLight.QualityAllowDynamicRenderersShadows = true;
+        AdvancedLightDynamicRenderer dynamic = Make<AdvancedLightDynamicRenderer>();
+        EngineLoop.Run(0.1f);
+        dynamic.gameObject.SetActive(false);
+        dynamic.gameObject.SetActive(true);
+        Assert.All(dynamic.GetComponentsInChildren<AdvancedLightDynamicTrigger>(), t => Assert.Equal((1, 1), (t.GetComponents<MeshCollider>().Length, t.GetComponents<Rigidbody>().Length)));
+        EngineLoop.Run(0.1f);
+        Assert.Equal(6, dynamic.GetComponentsInChildren<AdvancedLightDynamicTrigger>().Length);
+        AdvancedLight.QualityAllowDynamicRenderersShadows = false;
+    }
+
+    [Fact]
     public void ColourGradingFollowsTheLevelAndMotionBlurTheOption()
     {
         NewGraphicsManager();
@@ -344,6 +394,12 @@ public class GraphicsTests : GameTest
         GraphicsManager.SetGraphicsOptionQuality(Blur, 1);
         Assert.Equal(1f, blur.MotionScale);
         GraphicsManager.SetGraphicsOptionQuality(Blur, 0);
+        Assert.Equal(3f, blur.MotionScale);
+        MotionBlurSettings settings = blur.GetComponent<MotionBlurSettings>();
+        settings.enabled = false;
+        settings.enabled = true;
+        UnityEngine.Object.DestroyImmediate(settings);
+        GraphicsManager.SetGraphicsOptionQuality(Blur, 1);
         Assert.Equal(3f, blur.MotionScale);
 
         Texture2D own = new Texture2D(2, 2), street = new Texture2D(2, 2) { name = "Street" }, bar = new Texture2D(2, 2) { name = "Bar" };
