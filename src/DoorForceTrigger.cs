@@ -6,7 +6,7 @@ using UnityEngine;
 /// </summary>
 public class DoorForceTrigger : MonoBehaviour {
 	const float ForceEnter = 50f;
-	const float ForceStart = 2f;
+	const float ForceStay = 2f;
 
 	void OnTriggerEnter(Collider other)
 	{
@@ -31,7 +31,7 @@ public class DoorForceTrigger : MonoBehaviour {
 			{
 				Vector3 force = body.worldCenterOfMass - transform.position;
 				force.Normalize();
-				body.AddForceAtPosition(force * ForceStart, transform.position);
+				body.AddForceAtPosition(force * ForceStay, transform.position);
 			}
 		}
 	}
