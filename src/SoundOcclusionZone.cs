@@ -90,19 +90,19 @@ public class SoundOcclusionZone : MonoBehaviour
 		// Cleared first so repeated calls don't build up duplicates.
 		touchingZones.Clear();
 		
-		for (int connection = 0; connection < portals.Length; ++connection)
+		for (int portalIndex = 0; portalIndex < portals.Length; ++portalIndex)
 		{
             // Destroyed or disabled portals never count as touching.
-            if (portals[connection] == null || !portals[connection].enabled)
+            if (portals[portalIndex] == null || !portals[portalIndex].enabled)
 			{
 				continue;
 			}
 			
             // Axis-aligned test on the cached bounds of both boxes, so a rotated box is tested by
             // its enclosing envelope.
-            if (triggerBounds.Intersects(portals[connection].triggerBounds))
+            if (triggerBounds.Intersects(portals[portalIndex].triggerBounds))
 			{
-				touchingZones.Add(portals[connection]);
+				touchingZones.Add(portals[portalIndex]);
 			}
 		}
 	}
