@@ -82,7 +82,7 @@ public class AdvancedLightRenderer : MonoBehaviour
 		ShaderParamShadowTextureID = Shader.PropertyToID(ShaderParamShadowTexture);
 		ShaderParamLightShadowDataID = Shader.PropertyToID(ShaderParamLightShadowData);
 
-		int shadowQuality = GraphicsManager.GetGraphicsOptionQuality(55);
+		int shadowQuality = GraphicsManager.GetGraphicsOptionQuality(GraphicsManager.Shadows);
 		// Quality 0 keeps shadows at full size. Any other value halves them.
 		if(shadowQuality == 0)
 		{

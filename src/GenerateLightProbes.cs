@@ -30,9 +30,9 @@ public class GenerateLightProbes : MonoBehaviour
 
 		// Zones are taken as 8 units wide and 4 tall. For example, 10 zones with 4-unit spacing
 		// give 80/4+1 = 21 probes, which covers both edges.
-		int numProbesX = (int)(octree.numZonesX * 8 / distanceBetweenProbesXZ) + 1;
-		int numProbesZ = (int)(octree.numZonesZ * 8 / distanceBetweenProbesXZ) + 1;
-		int numProbesY = (int)(octree.numZonesY * 4 / distanceBetweenProbesY) + 1;
+		int numProbesX = (int)(octree.numZonesX * Octree.zoneSizeXZ / distanceBetweenProbesXZ) + 1;
+		int numProbesZ = (int)(octree.numZonesZ * Octree.zoneSizeXZ / distanceBetweenProbesXZ) + 1;
+		int numProbesY = (int)(octree.numZonesY * Octree.zoneSizeY / distanceBetweenProbesY) + 1;
 
 		int totalProbes = numProbesX * numProbesY * numProbesZ;
 

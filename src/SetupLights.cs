@@ -106,7 +106,7 @@ public class SetupLights : MonoBehaviour
 				{
 					// Bit i matches FaceDirections[i], so the order of that array must match the
 					// face flags.
-					advLight.dynamicMapFaces |= (AdvancedLight.ShadowCubemapFace)((int)1 << iface);
+					advLight.dynamicMapFaces |= (AdvancedLight.ShadowCubemapFace)(1 << iface);
 
 					Renderer[] objRenderers = colliders[i].GetComponentsInChildren<Renderer>();
 
