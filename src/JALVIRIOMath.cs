@@ -22,18 +22,18 @@ public class JALVIRIOMath
 		magSqr *= magSqr;
 		distance = 0f;
 
-		float typeTemp = ((point.x - lineStart.x) * (lineEnd.x - lineStart.x) + (point.y - lineStart.y) * (lineEnd.y - lineStart.y) + (point.z - lineStart.z) * (lineEnd.z - lineStart.z)) / magSqr;
+		float t = ((point.x - lineStart.x) * (lineEnd.x - lineStart.x) + (point.y - lineStart.y) * (lineEnd.y - lineStart.y) + (point.z - lineStart.z) * (lineEnd.z - lineStart.z)) / magSqr;
 
 		// A projection outside the segment returns false and leaves distance at 0.
-		if (typeTemp < 0f || typeTemp > 1f)
+		if (t < 0f || t > 1f)
 		{
 			return false;
 		}
 
 		Vector3 closePoint;
-		closePoint.x = lineStart.x + (typeTemp * (lineEnd.x - lineStart.x));
-		closePoint.y = lineStart.y + (typeTemp * (lineEnd.y - lineStart.y));
-		closePoint.z = lineStart.z + (typeTemp * (lineEnd.z - lineStart.z));
+		closePoint.x = lineStart.x + (t * (lineEnd.x - lineStart.x));
+		closePoint.y = lineStart.y + (t * (lineEnd.y - lineStart.y));
+		closePoint.z = lineStart.z + (t * (lineEnd.z - lineStart.z));
 
 		distance = Vector3.Distance(point, closePoint);
 		return true;
@@ -47,16 +47,16 @@ public class JALVIRIOMath
 	public static bool DistancePointLineSqr(float pointX, float pointY, float pointZ, Vector3 lineStart, Vector3 lineEnd, float lineStartEndSqrMag, out float distanceSqr)
 	{
 		distanceSqr = 0f;
-		float typeTemp = (((pointX - lineStart.x) * (lineEnd.x - lineStart.x)) + ((pointY - lineStart.y) * (lineEnd.y - lineStart.y)) + ((pointZ - lineStart.z) * (lineEnd.z - lineStart.z))) / lineStartEndSqrMag;
+		float t = (((pointX - lineStart.x) * (lineEnd.x - lineStart.x)) + ((pointY - lineStart.y) * (lineEnd.y - lineStart.y)) + ((pointZ - lineStart.z) * (lineEnd.z - lineStart.z))) / lineStartEndSqrMag;
 
-		if (typeTemp < 0f || typeTemp > 1f)
+		if (t < 0f || t > 1f)
 		{
 			return false;
 		}
 
-		pointX -= lineStart.x + (typeTemp * (lineEnd.x - lineStart.x));
-		pointY -= lineStart.y + (typeTemp * (lineEnd.y - lineStart.y));
-		pointZ -= lineStart.z + (typeTemp * (lineEnd.z - lineStart.z));
+		pointX -= lineStart.x + (t * (lineEnd.x - lineStart.x));
+		pointY -= lineStart.y + (t * (lineEnd.y - lineStart.y));
+		pointZ -= lineStart.z + (t * (lineEnd.z - lineStart.z));
 		distanceSqr = (pointX * pointX) + (pointY * pointY) + (pointZ * pointZ);
 		return true;
 	}
