@@ -234,10 +234,10 @@ public class DecalMesh : MonoBehaviour {
 				vertexCount += 3;
 			} else {
 				// Three possibilities now, 1 or 2 of the points lay outside the box.
-				int neitherPointInsideCount = (v0Inside == true ? 1 : 0) + (v1Inside == true ? 1 : 0) + (v2Inside == true ? 1 : 0);
-				if (neitherPointInsideCount == 1) {
+				int insidePointCount = (v0Inside == true ? 1 : 0) + (v1Inside == true ? 1 : 0) + (v2Inside == true ? 1 : 0);
+				if (insidePointCount == 1) {
 					// Find the internal point.
-					int indexV123 = v0Inside == true ? 0 : (v1Inside ? 1 : 2);
+					int insideIndex = v0Inside == true ? 0 : (v1Inside ? 1 : 2);
 					int[] otherIndices = new int[2] {1, 2};
 					if (v0Inside) {
 						otherIndices [0] = 1;
@@ -252,24 +252,24 @@ public class DecalMesh : MonoBehaviour {
 					// The two edges leaving the inside point are normalized so the ray hit
 					// distance is a length along the edge, and the outside points are pulled back
 					// onto the box surface.
-					Vector3 vDash = (vLs [otherIndices [0]] - vLs [indexV123]);
+					Vector3 vDash = (vLs [otherIndices [0]] - vLs [insideIndex]);
 					float vDashDst = vDash.magnitude;
 					float dashMul = 1f / vDashDst;
 					vDash *= dashMul;
 
-					Vector3 wDash = (vLs [otherIndices [1]] - vLs [indexV123]);
+					Vector3 wDash = (vLs [otherIndices [1]] - vLs [insideIndex]);
 					float wDashDst = wDash.magnitude;
 					float wDashMul = 1f / wDashDst;
 					wDash *= wDashMul;
 
 					int faceHitV = FaceNone;
-					float vIntersect = IntersectRayKnown (vLs [indexV123], vDash, out faceHitV);
+					float vIntersect = IntersectRayKnown (vLs [insideIndex], vDash, out faceHitV);
 
 					int faceHitW = FaceNone;
-					float wIntersect = IntersectRayKnown (vLs [indexV123], wDash, out faceHitW);
+					float wIntersect = IntersectRayKnown (vLs [insideIndex], wDash, out faceHitW);
 
-					vLs [otherIndices [0]] = vLs [indexV123] + vDash * vIntersect;
-					vLs [otherIndices [1]] = vLs [indexV123] + wDash * wIntersect;
+					vLs [otherIndices [0]] = vLs [insideIndex] + vDash * vIntersect;
+					vLs [otherIndices [1]] = vLs [insideIndex] + wDash * wIntersect;
 					Vector3 normalNew = normal;
 					Vector3 normalNewer = normal;
 
@@ -322,9 +322,9 @@ public class DecalMesh : MonoBehaviour {
 					}
 
 					vertexCount += 3;
-				} else if (neitherPointInsideCount == 2) {
+				} else if (insidePointCount == 2) {
 					// Find the external point.
-					int indexV123 = v1Inside == true && v2Inside == true ? 0 : (v0Inside == true && v2Inside == true ? 1 : 2);
+					int outsideIndex = v1Inside == true && v2Inside == true ? 0 : (v0Inside == true && v2Inside == true ? 1 : 2);
 					int[] otherIndices = new int[2] {1, 2};
 					int writeIndex = 0;
 					if (v0Inside) {
@@ -340,12 +340,12 @@ public class DecalMesh : MonoBehaviour {
 					}
 					// Directions run from each inside point toward the outside one, so each hit
 					// lands where that edge leaves the box.
-					Vector3 vDash = (vLs [indexV123] - vLs [otherIndices [0]]);
+					Vector3 vDash = (vLs [outsideIndex] - vLs [otherIndices [0]]);
 					float vDashDst = vDash.magnitude;
 					float dashMul = 1f / vDashDst;
 					vDash *= dashMul;
 
-					Vector3 wDash = (vLs [indexV123] - vLs [otherIndices [1]]);
+					Vector3 wDash = (vLs [outsideIndex] - vLs [otherIndices [1]]);
 					float wDashDst = wDash.magnitude;
 					float wDashMul = 1f / wDashDst;
 					wDash *= wDashMul;
