@@ -97,12 +97,12 @@ public class AdvancedLightDynamicRenderer : MonoBehaviour
 
 	public void CreateFrustumMesh()
 	{
-		float adjacent = AngleSinCornerInv * 0.01f;
-		float opposite = parentLight.m_Range * AngleSinCornerInv;
+		float nearDistance = AngleSinCornerInv * 0.01f;
+		float farDistance = parentLight.m_Range * AngleSinCornerInv;
 
 		var newVertices = new Vector3[8] {
-			TopLeft * adjacent, TopRight * adjacent, BottomRight * adjacent, BottomLeft * adjacent,
-			TopLeft * opposite, TopRight * opposite, BottomRight * opposite, BottomLeft * opposite };
+			TopLeft * nearDistance, TopRight * nearDistance, BottomRight * nearDistance, BottomLeft * nearDistance,
+			TopLeft * farDistance, TopRight * farDistance, BottomRight * farDistance, BottomLeft * farDistance };
 
 		var newTriangles = new int[6 * 6] {
 			0,1,2,0,2,3, //front

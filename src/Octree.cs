@@ -185,7 +185,7 @@ public class Octree : MonoBehaviour
         Vector3 size = new Vector3(zoneSizeXZ, zoneSizeY, zoneSizeXZ);
         // DrawWireCube takes a centre while the transform marks the grid's corner, hence the
         // half-zone offset.
-        Vector3 ZERO = new Vector3(zoneSizeXZ*0.5f, zoneSizeY*0.5f, zoneSizeXZ*0.5f);
+        Vector3 halfZoneOffset = new Vector3(zoneSizeXZ*0.5f, zoneSizeY*0.5f, zoneSizeXZ*0.5f);
         Vector3 gridIncrementZ = Vector3.forward*zoneSizeXZ;
         Vector3 gridIncrementY = Vector3.up*zoneSizeY;
         Vector3 gridIncrementX = Vector3.right*zoneSizeXZ;
@@ -198,7 +198,7 @@ public class Octree : MonoBehaviour
             {
                 for (int z = 0; z < numZonesZ; z++)
                 {
-                    Gizmos.DrawWireCube(transform.position + ZERO + gridIncrementZ * z + gridIncrementY * y + gridIncrementX * x, size);
+                    Gizmos.DrawWireCube(transform.position + halfZoneOffset + gridIncrementZ * z + gridIncrementY * y + gridIncrementX * x, size);
                 }
             }
         }
