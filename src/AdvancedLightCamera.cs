@@ -49,14 +49,14 @@ public class AdvancedLightCamera : MonoBehaviour
 
 	private void OnDisable()
 	{
-		CleanedUp();
+		Cleanup();
 	}
 	private void OnDestroy()
 	{
-		CleanedUp();
+		Cleanup();
 	}
 
-	void CleanedUp()
+	void Cleanup()
 	{
 		// OnDisable and OnDestroy both call this, so the flag stops a second unregister and
 		// Dispose. Init clears the flag again on re-enable.
@@ -87,7 +87,7 @@ public class AdvancedLightCamera : MonoBehaviour
 			// Culling switched on after Init: set up again as a fresh enable would.
 			if(cullingGroup == null)
 			{
-				CleanedUp();
+				Cleanup();
 				Init();
 			}
 			int count = AdvancedLightRenderer.Instance.m_Lights.Count;
