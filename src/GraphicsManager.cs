@@ -169,9 +169,7 @@ public class GraphicsManager : MonoBehaviour {
 	}
 
 	public static bool SetResolution(Resolution resolution) {
-		bool resolutionChanged = false;
-		resolutionChanged = SetResolution(resolution.width, resolution.height, Screen.fullScreen, resolution.refreshRate);
-		return resolutionChanged;
+		return SetResolution(resolution.width, resolution.height, Screen.fullScreen, resolution.refreshRate);
 	}
 
 	/// <summary>
@@ -453,7 +451,7 @@ public class GraphicsManager : MonoBehaviour {
 	/// Takes the largest width and the largest height independently, so the pair may not be a mode
 	/// that is actually listed. An empty list gives 0 by 0.
 	/// </summary>
-	public static void GetNativeResolutionint(ref int width, ref int height) {
+	public static void GetNativeResolution(ref int width, ref int height) {
 		Resolution[] resolutions = Screen.resolutions;
 		int count = resolutions.Length;
 
