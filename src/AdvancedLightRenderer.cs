@@ -407,8 +407,7 @@ public class AdvancedLightRenderer : MonoBehaviour
 	[ContextMenu("Render All ShadowMaps")]
 	public void RenderAllShadowMaps() 
 	{
-		var lights = m_Lights;
-		foreach(var l in lights)
+		foreach(var l in m_Lights)
 		{
 			l.RenderShadowMap();
 		}

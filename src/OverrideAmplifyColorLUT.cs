@@ -11,8 +11,7 @@ public class OverrideAmplifyColorLUT : MonoBehaviour {
 		{
 			Texture2D lutTexture = null;
 
-			string levelName = null;
-			levelName = Application.loadedLevelName;
+			string levelName = Application.loadedLevelName;
 			
 			int arrayLength = lutTextures.Length;
 			for(int i = 0; i < arrayLength; i++)

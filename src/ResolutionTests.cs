@@ -66,11 +66,11 @@ public class ResolutionTests : MonoBehaviour {
                 Destroy(peb[i]);
             }
 
-            var a1 = GameObject.FindObjectOfType<AmplifyMotionEffect>();
-            if (a1) Destroy(a1);
+            var amplifyMotion = GameObject.FindObjectOfType<AmplifyMotionEffect>();
+            if (amplifyMotion) Destroy(amplifyMotion);
             
-            var a2 = GameObject.FindObjectOfType<AmplifyColorBase>();
-            if (a2) Destroy(a2);
+            var amplifyColor = GameObject.FindObjectOfType<AmplifyColorBase>();
+            if (amplifyColor) Destroy(amplifyColor);
         }
 	}
 	
