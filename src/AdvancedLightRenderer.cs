@@ -82,7 +82,7 @@ public class AdvancedLightRenderer : MonoBehaviour
 		ShaderParamShadowTextureID = Shader.PropertyToID(ShaderParamShadowTexture);
 		ShaderParamLightShadowDataID = Shader.PropertyToID(ShaderParamLightShadowData);
 
-		int shadowQuality = GraphicsManager.GetGraphicsOptionQuality(55);
+		int shadowQuality = GraphicsManager.GetGraphicsOptionQuality(GraphicsManager.Shadows);
 		// Quality 0 keeps shadows at full size. Any other value halves them.
 		if(shadowQuality == 0)
 		{
@@ -407,8 +407,7 @@ public class AdvancedLightRenderer : MonoBehaviour
 	[ContextMenu("Render All ShadowMaps")]
 	public void RenderAllShadowMaps() 
 	{
-		var lights = m_Lights;
-		foreach(var l in lights)
+		foreach(var l in m_Lights)
 		{
 			l.RenderShadowMap();
 		}
