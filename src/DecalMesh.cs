@@ -212,16 +212,13 @@ public class DecalMesh : MonoBehaviour {
 				continue;
 			} else if (v0Inside == true && v1Inside == true && v2Inside == true) {
 				// We can add the vertices as is.
-				Vector3 normalNew = normal;
-				Vector3 normalNewer = normal;
-
 				vertices[vertexCount] = localToDecal.MultiplyPoint (vLs[0]);
 				vertices[vertexCount + 1] = localToDecal.MultiplyPoint (vLs[1]);
 				vertices[vertexCount + 2] = localToDecal.MultiplyPoint (vLs[2]);
 
 				normals[vertexCount] = normal;
-				normals[vertexCount + 1] = normalNew;
-				normals[vertexCount + 2] = normalNewer;
+				normals[vertexCount + 1] = normal;
+				normals[vertexCount + 2] = normal;
 
 				tangents[vertexCount] = tangent;
 				tangents[vertexCount + 1] = tangent;
@@ -270,16 +267,14 @@ public class DecalMesh : MonoBehaviour {
 
 					vLs [otherIndices [0]] = vLs [insideIndex] + vDash * vIntersect;
 					vLs [otherIndices [1]] = vLs [insideIndex] + wDash * wIntersect;
-					Vector3 normalNew = normal;
-					Vector3 normalNewer = normal;
 
 					vertices[vertexCount] = localToDecal.MultiplyPoint(vLs[0]);
 					vertices[vertexCount + 1] = localToDecal.MultiplyPoint(vLs[1]);
 					vertices[vertexCount + 2] = localToDecal.MultiplyPoint(vLs[2]);
 
 					normals[vertexCount] = normal;
-					normals[vertexCount + 1] = normalNew;
-					normals[vertexCount + 2] = normalNewer;
+					normals[vertexCount + 1] = normal;
+					normals[vertexCount + 2] = normal;
 
 					tangents[vertexCount] = tangent;
 					tangents[vertexCount + 1] = tangent;
@@ -295,12 +290,11 @@ public class DecalMesh : MonoBehaviour {
 					// face coordinates closes that gap.
 					if (faceHitV != faceHitW) {
 						// Need an extra triangle due to gap being two axes
-                        Vector3 normalNewerer = normal;
 						v3.x = faceHitV == FacePX || faceHitV == FaceNX ? vLs [otherIndices [0]].x : (faceHitW == FacePX || faceHitW == FaceNX ? vLs [otherIndices [1]].x : vLs [otherIndices [0]].x * 0.5f + vLs [otherIndices [1]].x * 0.5f);
 						v3.y = faceHitV == FacePY || faceHitV == FaceNY ? vLs [otherIndices [0]].y : (faceHitW == FacePY || faceHitW == FaceNY ? vLs [otherIndices [1]].y : vLs [otherIndices [0]].y * 0.5f + vLs [otherIndices [1]].y * 0.5f);
 						v3.z = faceHitV == FacePZ || faceHitV == FaceNZ ? vLs [otherIndices [0]].z : (faceHitW == FacePZ || faceHitW == FaceNZ ? vLs [otherIndices [1]].z : vLs [otherIndices [0]].z * 0.5f + vLs [otherIndices [1]].z * 0.5f);
 						vertices [vertexCount + 3] = localToDecal.MultiplyPoint (v3);
-						normals [vertexCount + 3] = normalNewerer;
+						normals [vertexCount + 3] = normal;
 						tangents [vertexCount + 3] = tangent;
 
 						// The winding of the extra triangle depends on which point is inside so it
@@ -358,19 +352,15 @@ public class DecalMesh : MonoBehaviour {
 					Vector3 vBar = vLs[otherIndices[0]] + vDash * vIntersect;
 					Vector3 wBar = vLs[otherIndices[1]] + wDash * wIntersect;
 
-					Vector3 normalNew = normal;
-					Vector3 normalNewer = normal;
-					Vector3 normalNewerer = normal;
-
 					vertices [vertexCount] = localToDecal.MultiplyPoint (vLs [otherIndices [0]]);
 					vertices [vertexCount + 1] = localToDecal.MultiplyPoint (vBar);
 					vertices [vertexCount + 2] = localToDecal.MultiplyPoint (wBar);
 					vertices [vertexCount + 3] = localToDecal.MultiplyPoint (vLs [otherIndices [1]]);
 
 					normals [vertexCount] = normal;
-					normals [vertexCount + 1] = normalNew;
-					normals [vertexCount + 2] = normalNewer;
-					normals [vertexCount + 3] = normalNewerer;
+					normals [vertexCount + 1] = normal;
+					normals [vertexCount + 2] = normal;
+					normals [vertexCount + 3] = normal;
 
 					tangents [vertexCount] = tangent;
 					tangents [vertexCount + 1] = tangent;
