@@ -132,7 +132,7 @@ public class ControlsHelp : MonoBehaviour
 			{
 				bool playerHasWeapon = EntityManager.MainPlayer.HasWeapon();
 				// Power hint appears at 20 power or more.
-				bool powerAvailable = (EntityManager.MainPlayer.power >= 20f);
+				bool powerAvailable = (EntityManager.MainPlayer.power >= Player.ForcePushRequiredPower);
 				// Only one branch runs per frame. If the state changes on the frame pause ends,
 				// only the main text is rebuilt and wasPaused is then cleared.
 				if (powerAvailable != this.powerAvailable || playerHasWeapon != this.playerHasWeapon || wasButtonHighlighted != (EntityManager.HighlightedButton != null))
