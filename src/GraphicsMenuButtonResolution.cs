@@ -12,15 +12,14 @@ public class GraphicsMenuButtonResolution : GraphicsMenuButton
 		int _currentWidth = Screen.width;
 		int _currentHeight = Screen.height;
 
-		Resolution[] _resolutions = Screen.resolutions;
-		supportedResolutions = _resolutions;
+		supportedResolutions = Screen.resolutions;
 		bool _currentResolutionIncluded = supportedResolutions.Length > 0 &&
 		                                  supportedResolutions [0].width == _currentWidth &&
 		                                  supportedResolutions [0].height == _currentHeight;
 
 		int _currentResolutionPointer = -1;
 
-		// We want to remove duplicate _resolutions that only differ in refresh rate, so
+		// We want to remove duplicate resolutions that only differ in refresh rate, so
 		// loop through, save the Resolution with the highest refresh rate, and add it when
 		// we hit a new _resolution
 		int _resolutionCount = supportedResolutions.Length;
