@@ -87,7 +87,7 @@ public class GraphicsOptionsMenu : SettingsUI
 		for (int i = 1; i < _numGraphicsOptions; i++)
 		{
 			GraphicsMenuOption _graphicsMenuOption = graphicsOptions [i];
-			GameObject _newGraphicsButton = GameObject.Instantiate (templateButton) as GameObject;
+			GameObject _newGraphicsButton = GameObject.Instantiate (templateButton);
 			Transform _graphicsButtonTransform = _newGraphicsButton.transform;
 			_graphicsButtonTransform.SetParent (_templateButtonTransform.parent);
 			Vector3 _graphicsButtonPosition = _templateButtonTransform.localPosition;

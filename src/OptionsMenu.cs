@@ -89,7 +89,7 @@ public class OptionsMenu : SettingsUI
 		// No panel opens while a GIF is being created.
 		if (!GifEncode.CreatingGif && !settingsUIInstance)
 		{
-			settingsUIInstance = GameObject.Instantiate (settingsUI) as GameObject;
+			settingsUIInstance = GameObject.Instantiate (settingsUI);
 			InputSystem.SelectUIObject (settingsUIInstance.GetComponent<SettingsUI>().firstSelectedItem);
 			Transform t = settingsUIInstance.transform;
 			t.SetParent (transform.parent);

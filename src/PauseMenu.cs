@@ -157,7 +157,7 @@ public class PauseMenu : MonoBehaviour
 		}
 		if (!GifEncode.CreatingGif && !settingsUIInstance)
 		{
-			settingsUIInstance = GameObject.Instantiate (settingsUI) as GameObject;
+			settingsUIInstance = GameObject.Instantiate (settingsUI);
 			InputSystem.SelectUIObject (settingsUIInstance.GetComponent<SettingsUI>().firstSelectedItem);
 			Transform t = settingsUIInstance.transform;
 			t.SetParent(settingsUIParent);
