@@ -619,7 +619,7 @@ public class Enemy : MonoBehaviour, IEnemyTarget
         // Enemies spawned more than 3 s after level load wait a random 0.3 to 1 s before acting.
         if (Time.timeSinceLevelLoad > 3)
         {
-            float wait = Random.Range(AngerChanceAtMax, AngerChangeAtZero);
+            float wait = Random.Range(0.3f, 1f);
             while (wait > 0)
             {
                 yield return null;
@@ -919,7 +919,7 @@ public class Enemy : MonoBehaviour, IEnemyTarget
         // to join only when hit.
         if (!inCombat && EntityManager.EveryoneIsAngry && !waitForTrigger && !enterCombatOnceHit)
         {
-            StartCombat(AngerChanceAtMax);
+            StartCombat(0.3f);
             ragdolledAtStart = false;
         }
         else if (inCombat && ragdolledAtStart)
@@ -984,8 +984,8 @@ public class Enemy : MonoBehaviour, IEnemyTarget
                     {
                         wasOnOffMeshLink = true;
                         thisAnimator.SetTrigger(AnimationJump);
-                        // The jump lasts HitEnemyRange seconds (1.1 s).
-                        StartCoroutine(CompleteOffMeshLink(HitEnemyRange));
+                        // The jump lasts 1.1 s.
+                        StartCoroutine(CompleteOffMeshLink(1.1f));
                     }
 
                     if (target != null)
@@ -1107,7 +1107,7 @@ public class Enemy : MonoBehaviour, IEnemyTarget
                 {
                     if (enterCombatWithOthers[i].isDead || enterCombatWithOthers[i].InCombat())
                     {
-                        StartCombat(AngerChanceAtMax);
+                        StartCombat(0.3f);
                         EntityManager.StartCombat();
                         break;
                     }
@@ -1120,7 +1120,7 @@ public class Enemy : MonoBehaviour, IEnemyTarget
                 {
                     if (enterCombatWhenWeaponPickedUp[i].held)
                     {
-                        StartCombat(AngerChanceAtMax);
+                        StartCombat(0.3f);
                         EntityManager.StartCombat();
                         break;
                     }
@@ -1286,7 +1286,7 @@ public class Enemy : MonoBehaviour, IEnemyTarget
             {
                 if (dirToTarget.x != 0 || dirToTarget.z != 0)
                 {
-                    transform.rotation = Quaternion.Lerp(transform.rotation, Quaternion.LookRotation(dirToTarget), Time.deltaTime * navMeshAgent.angularSpeed * chanceToPickUpWeaponNormal);
+                    transform.rotation = Quaternion.Lerp(transform.rotation, Quaternion.LookRotation(dirToTarget), Time.deltaTime * navMeshAgent.angularSpeed * 0.2f);
                 }
             }
             else
@@ -2111,7 +2111,7 @@ public class Enemy : MonoBehaviour, IEnemyTarget
             Vector3 animHitDir = transform.InverseTransformPoint(hitFromPoint);
             if (impactHead && animHitDir.z > 0)
             {
-                if (hitFromPoint.y + chanceToPickUpWeaponNormal < bodyPartHead.transform.position.y)
+                if (hitFromPoint.y + 0.2f < bodyPartHead.transform.position.y)
                 {
                     float heightAdjustment = Mathf.Abs((hitFromPoint.y + 0.2f) - bodyPartHead.transform.position.y);
                     animHitDir.z += Mathf.Abs(heightAdjustment * 2);
@@ -2228,7 +2228,7 @@ public class Enemy : MonoBehaviour, IEnemyTarget
             }
             else
             {
-                StartCombat(AngerChanceAtMax);
+                StartCombat(0.3f);
             }
         }
 
@@ -2576,7 +2576,7 @@ public class Enemy : MonoBehaviour, IEnemyTarget
 
         // Navigation resumes 1.5 s after the ragdoll is fully animated again, giving time to stand
         // up.
-        yield return new WaitForSeconds(MaxAttackDamageWaitTime);
+        yield return new WaitForSeconds(1.5f);
 
         if (isDead)
         {
@@ -2770,7 +2770,7 @@ public class Enemy : MonoBehaviour, IEnemyTarget
 
                     // Turning in place while stopped also sets the agent transform, so LateUpdate
                     // does not snap the body back.
-                    Quaternion lerpingQuat = Quaternion.Lerp(transform.rotation, Quaternion.LookRotation(dirToTarget), Time.deltaTime * navMeshAgent.angularSpeed * chanceToPickUpWeaponNormal);
+                    Quaternion lerpingQuat = Quaternion.Lerp(transform.rotation, Quaternion.LookRotation(dirToTarget), Time.deltaTime * navMeshAgent.angularSpeed * 0.2f);
                     transform.rotation = lerpingQuat;
                     navMeshAgentTransform.rotation = lerpingQuat;
                 }
