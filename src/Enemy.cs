@@ -540,9 +540,9 @@ public class Enemy : MonoBehaviour, IEnemyTarget
 
         if (boxer)
         {
-            leftHandPunchWeapon.minDamage = 0.15f;
-            leftHandPunchWeapon.maxDamage = 0.15f;
-            leftHandPunchWeapon.damageAmountForEnemies = 0.15f;
+            leftHandPunchWeapon.minDamage = BoxerJabDamage;
+            leftHandPunchWeapon.maxDamage = BoxerJabDamage;
+            leftHandPunchWeapon.damageAmountForEnemies = BoxerJabDamage;
         }
 
         navMeshAgent.speed = standardSpeed * speedMod;
@@ -1017,9 +1017,9 @@ public class Enemy : MonoBehaviour, IEnemyTarget
                             // A boxer who has just come into range waits at least 0.6 s before the
                             // first punch. wasInRange stops this from being applied again until
                             // the target leaves range.
-                            if (!wasInRange && boxer && timeUntilNextAttack < 0.6f)
+                            if (!wasInRange && boxer && timeUntilNextAttack < BoxerMinInRangeTimeBeforeAttack)
                             {
-                                timeUntilNextAttack = 0.6f;
+                                timeUntilNextAttack = BoxerMinInRangeTimeBeforeAttack;
                                 wasInRange = true;
                             }
 
@@ -1235,7 +1235,7 @@ public class Enemy : MonoBehaviour, IEnemyTarget
     {
         if (boxer)
         {
-            return 0.25f;
+            return ExtraBoxerWeaponRange;
         }
 
         return weapon ? weapon.extraWeaponRangeForEnemies : 0f;
@@ -1538,7 +1538,7 @@ public class Enemy : MonoBehaviour, IEnemyTarget
                 if (currentFaceType == FaceNormal || currentFaceType == FaceMad)
                 {
                     SetFace(FaceBlink);
-                    wait = 0.05f;
+                    wait = BlinkTime;
                     while (wait > 0)
                     {
                         yield return null;
@@ -2024,15 +2024,15 @@ public class Enemy : MonoBehaviour, IEnemyTarget
         }
         else if (boxer)
         {
-            if (Random.value < 0.67f)
+            if (Random.value < BoxerJabChance)
             {
                 thisAnimator.SetTrigger(AnimationAttackType1);
-                attackDamage = 0.15f;
+                attackDamage = BoxerJabDamage;
             }
             else
             {
                 thisAnimator.SetTrigger(AnimationAttackType2);
-                attackDamage = 0.25f;
+                attackDamage = BoxerStraightDamage;
             }
 
             // The punch weapon carries the rolled boxer damage, so hits it deals on its own match
@@ -2043,7 +2043,7 @@ public class Enemy : MonoBehaviour, IEnemyTarget
         }
         else
         {
-            attackDamage = weapon ? weapon.damageAmountForEnemies : 0.1f;
+            attackDamage = weapon ? weapon.damageAmountForEnemies : PunchDamage;
             thisAnimator.SetBool(AnimationAttackType1, false);
             thisAnimator.SetBool(AnimationAttackType2, false);
         }
