@@ -44,7 +44,7 @@ public class Enemy : MonoBehaviour, IEnemyTarget
     /// </summary>
     private const float MaxHealthBeforeAngryRecip = 1f / MaxHealthBeforeAngry;
     private const float AngerChanceAtMax = 0.3f;
-    private const float AngerChangeAtZero = 1f;
+    private const float AngerChanceAtZero = 1f;
     private const float BoxerJabChance = 0.67f;
     private const float ExtraBoxerWeaponRange = 0.25f;
     private const float BoxerJabDamage = 0.15f;
@@ -165,7 +165,7 @@ public class Enemy : MonoBehaviour, IEnemyTarget
     /// removes duplicates when one weapon has several colliders in the overlap.
     /// </summary>
     private static Weapon[] foundWeapons = new Weapon[100];
-    private static Vector3 weaponToEnemy;
+    private static Vector3 enemyToWeapon;
     private bool pickingUpWeapon = false;
     private float stopTryingToPickUpWeaponTime;
     private bool facingWeapon;
@@ -241,7 +241,7 @@ public class Enemy : MonoBehaviour, IEnemyTarget
     private int lodIndex = 0;
     [System.NonSerialized]
     public int lodDistance;
-    private bool logIsVisible = true;
+    private bool renderersVisible = true;
     private Collider[] childColliders;
     public static bool readFromInstanceSettings = false;
     public static EnemyInstanceSettings instanceSettings = null;
@@ -699,11 +699,11 @@ public class Enemy : MonoBehaviour, IEnemyTarget
                         Vector3 midPosition = transform.position;
                         midPosition.y += 1;
                         Vector3 weaponPos = weaponToPickUp.transform.position;
-                        float distancetoTargetSqr = Vector3.SqrMagnitude(weaponPos - midPosition);
+                        float distanceToWeaponSqr = Vector3.SqrMagnitude(weaponPos - midPosition);
 
                         // Within 1.75 m of a point 1 m up the body, the enemy stops and picks up
                         // once facing. A forced starting weapon skips the distance check.
-                        if (distancetoTargetSqr < MinDistanceBeforePickingUpWeaponSqr || mustPickUpStartingWeapon)
+                        if (distanceToWeaponSqr < MinDistanceBeforePickingUpWeaponSqr || mustPickUpStartingWeapon)
                         {
                             if (facingWeapon)
                             {
@@ -797,7 +797,7 @@ public class Enemy : MonoBehaviour, IEnemyTarget
 
         // Beyond distance layer 4 all body renderers are hidden. Beyond layer 1 the lodRenderers
         // are hidden. lodDistance keeps the previous layer so each change is applied once.
-        if ((logIsVisible || lodDistance <= 4) && (!isVisible || distanceLayer > 4))
+        if ((renderersVisible || lodDistance <= 4) && (!isVisible || distanceLayer > 4))
         {
             int numHeadRenderers = headRenderers.Length;
             int numBodyNonVoxelRenderers = bodyNonVoxelRenderers.Length;
@@ -826,9 +826,9 @@ public class Enemy : MonoBehaviour, IEnemyTarget
                 }
             }
 
-            logIsVisible = false;
+            renderersVisible = false;
         }
-        else if ((!logIsVisible || lodDistance > 4) && (isVisible || distanceLayer <= 4))
+        else if ((!renderersVisible || lodDistance > 4) && (isVisible || distanceLayer <= 4))
         {
             int numHeadRenderers = headRenderers.Length;
             int numBodyNonVoxelRenderers = bodyNonVoxelRenderers.Length;
@@ -869,7 +869,7 @@ public class Enemy : MonoBehaviour, IEnemyTarget
                 }
             }
 
-            logIsVisible = true;
+            renderersVisible = true;
         }
         else if (lodDistance <= 1 && isVisible && distanceLayer > 1)
         {
@@ -906,12 +906,12 @@ public class Enemy : MonoBehaviour, IEnemyTarget
             if (transform.position.y < -10 && Level.Instance)
             {
                 Debug.Log("Living enemy fell through world. Setting to reset point");
-                Transform restPoint = Level.Instance.enemyResetPoint;
-                transform.position = restPoint.position;
-                transform.rotation = restPoint.rotation;
-                navMeshAgent.nextPosition = restPoint.position;
-                navMeshAgentTransform.position = restPoint.position;
-                navMeshAgentTransform.rotation = restPoint.rotation;
+                Transform resetPoint = Level.Instance.enemyResetPoint;
+                transform.position = resetPoint.position;
+                transform.rotation = resetPoint.rotation;
+                navMeshAgent.nextPosition = resetPoint.position;
+                navMeshAgentTransform.position = resetPoint.position;
+                navMeshAgentTransform.rotation = resetPoint.rotation;
             }
         }
 
@@ -990,25 +990,25 @@ public class Enemy : MonoBehaviour, IEnemyTarget
 
                     if (target != null)
                     {
-                        Vector3 distanceToWeaponTarget = target.GetTargetPosition();
+                        Vector3 toTarget = target.GetTargetPosition();
                         Vector3 myPosition = transform.position;
-                        distanceToWeaponTarget.x -= myPosition.x;
-                        distanceToWeaponTarget.y -= myPosition.y;
-                        distanceToWeaponTarget.z -= myPosition.z;
+                        toTarget.x -= myPosition.x;
+                        toTarget.y -= myPosition.y;
+                        toTarget.z -= myPosition.z;
 
-                        float yDiff = Mathf.Abs(distanceToWeaponTarget.y);
-                        float distSqrXZ = distanceToWeaponTarget.x * distanceToWeaponTarget.x + distanceToWeaponTarget.z * distanceToWeaponTarget.z;
+                        float yDiff = Mathf.Abs(toTarget.y);
+                        float distSqrXZ = toTarget.x * toTarget.x + toTarget.z * toTarget.z;
                         float attackDistance = target.GetTargetAttackDistance() + ExtraWeaponRange();
-                        // Despite the name, this holds a distance; it is squared where it is
+                        // This holds a distance, not its square; it is squared where it is
                         // compared. Example: HitEnemyRange 1.1 plus the boxer extra 0.25 gives an
                         // attack range of 1.35 and a stop range of 1.35 × 0.75 = 1.0125.
-                        float attackDistanceStopMovingSqr = attackDistance * StopMovingRangeMultiplier;
+                        float attackDistanceStopMoving = attackDistance * StopMovingRangeMultiplier;
 
                         // Height and ground distance are tested apart. A target more than 2.5 m
                         // above or below is never in range, however close it is on the ground.
                         if (yDiff < 2.5f && distSqrXZ < attackDistance * attackDistance)
                         {
-                            if (distSqrXZ < attackDistanceStopMovingSqr * attackDistanceStopMovingSqr)
+                            if (distSqrXZ < attackDistanceStopMoving * attackDistanceStopMoving)
                             {
                                 StopMoving();
                             }
@@ -1078,14 +1078,14 @@ public class Enemy : MonoBehaviour, IEnemyTarget
                     // The square of 0.01 m/s is compared against speed squared, so the cut-off is
                     // 0.1 m/s. The speed is scaled by 1/3.5 and smoothed. Example: 3.5 m/s eases
                     // toward 1.
-                    float velocity = Velocity.sqrMagnitude;
-                    if (velocity < MinVelocityForAnimation)
+                    float speedSqr = Velocity.sqrMagnitude;
+                    if (speedSqr < MinVelocityForAnimation)
                     {
                         thisAnimator.SetFloat(AnimationVelocity, 0f);
                     }
                     else
                     {
-                        currentAnimationVelocity = Mathf.Lerp(currentAnimationVelocity, Mathf.Sqrt(velocity) * MaxSpeedRCP, Time.deltaTime * AnimationVelocityChangeSpeed);
+                        currentAnimationVelocity = Mathf.Lerp(currentAnimationVelocity, Mathf.Sqrt(speedSqr) * MaxSpeedRCP, Time.deltaTime * AnimationVelocityChangeSpeed);
                         thisAnimator.SetFloat(AnimationVelocity, currentAnimationVelocity);
                     }
                 }
@@ -1134,8 +1134,8 @@ public class Enemy : MonoBehaviour, IEnemyTarget
                                             || Vector3.Angle(sittingOnWeapon.transform.forward, sittingOnWeaponForward) > 10f))
             {
                 StartCombat(0);
-                float angerChance = 10f;
-                if ((angerChance - Random.value) > 0)
+                float knockdownChance = 10f;
+                if ((knockdownChance - Random.value) > 0)
                 {
                     Knockdown(transform.forward * Random.Range(20f, 50f), transform.position);
                 }
@@ -1263,8 +1263,8 @@ public class Enemy : MonoBehaviour, IEnemyTarget
             return true;
         }
 
-        Vector3 weaponToEnemy = (weaponToPickUp.transform.position - transform.position);
-        float distXZSqr = weaponToEnemy.x * weaponToEnemy.x + weaponToEnemy.z * weaponToEnemy.z;
+        Vector3 enemyToWeapon = (weaponToPickUp.transform.position - transform.position);
+        float distXZSqr = enemyToWeapon.x * enemyToWeapon.x + enemyToWeapon.z * enemyToWeapon.z;
         // Turning only starts within 2 m on the ground, so enemies keep walking normally until
         // close.
         if (distXZSqr < DistanceToStartLookingAtWeaponSqr)
@@ -1380,11 +1380,11 @@ public class Enemy : MonoBehaviour, IEnemyTarget
                 if (!found)
                 {
                     Vector3 weaponPosition = w.transform.position;
-                    weaponToEnemy.x = weaponPosition.x - myPos.x;
-                    weaponToEnemy.y = weaponPosition.y - myPos.y;
-                    weaponToEnemy.z = weaponPosition.z - myPos.z;
-                    float distXZ = Mathf.Sqrt(weaponToEnemy.x * weaponToEnemy.x + weaponToEnemy.z * weaponToEnemy.z);
-                    float weaponDistY = weaponToEnemy.y;
+                    enemyToWeapon.x = weaponPosition.x - myPos.x;
+                    enemyToWeapon.y = weaponPosition.y - myPos.y;
+                    enemyToWeapon.z = weaponPosition.z - myPos.z;
+                    float distXZ = Mathf.Sqrt(enemyToWeapon.x * enemyToWeapon.x + enemyToWeapon.z * enemyToWeapon.z);
+                    float weaponDistY = enemyToWeapon.y;
                     float preferredWeapon = 0;
 
                     // The score is ground distance plus three times the height difference. Weapons
@@ -1395,7 +1395,7 @@ public class Enemy : MonoBehaviour, IEnemyTarget
                     if (weaponDist < bestWeaponDist)
                     {
                         // A weapon only wins if no static geometry blocks the straight line to it.
-                        if (!Physics.Raycast(myPos, weaponToEnemy.normalized, distXZ - 0.05f, LayerManager.StaticDefaultMask, QueryTriggerInteraction.Ignore))
+                        if (!Physics.Raycast(myPos, enemyToWeapon.normalized, distXZ - 0.05f, LayerManager.StaticDefaultMask, QueryTriggerInteraction.Ignore))
                         {
                             bestWeaponDist = weaponDist;
                             weaponToPickUp = w;
@@ -2148,7 +2148,7 @@ public class Enemy : MonoBehaviour, IEnemyTarget
     private IEnumerator EndImpactAnimation()
     {
         impactAnimationCount++;
-        int iac = impactAnimationCount;
+        int thisImpact = impactAnimationCount;
 
         thisAnimator.SetLayerWeight(AnimationLayerImpact, 1);
 
@@ -2159,7 +2159,7 @@ public class Enemy : MonoBehaviour, IEnemyTarget
         while (thisAnimator && thisAnimator.GetCurrentAnimatorStateInfo(AnimationLayerImpact).normalizedTime < 0.99f)
         {
             yield return null;
-            if (iac < impactAnimationCount)
+            if (thisImpact < impactAnimationCount)
             {
                 yield break;
             }
@@ -2181,7 +2181,7 @@ public class Enemy : MonoBehaviour, IEnemyTarget
             // The layer weight drops by 4 per second, so it fades from 1 to 0 in about 0.25 s.
             t -= Time.deltaTime * 4;
             yield return null;
-            if (iac < impactAnimationCount)
+            if (thisImpact < impactAnimationCount)
             {
                 yield break;
             }
@@ -2279,7 +2279,7 @@ public class Enemy : MonoBehaviour, IEnemyTarget
             {
                 // Below 40% health a Normal enemy may turn Angry. The chance goes from 30% at 0.4
                 // health up to 100% at 0. Example: health 0.2 gives Lerp(1, 0.3, 0.5) = 0.65.
-                if (Random.value < Mathf.Lerp(AngerChangeAtZero, AngerChanceAtMax, health * MaxHealthBeforeAngryRecip))
+                if (Random.value < Mathf.Lerp(AngerChanceAtZero, AngerChanceAtMax, health * MaxHealthBeforeAngryRecip))
                 {
                     emotionalState = EmotionalState.Angry;
                     // Angry enemies drop the random slowdown and move at full speed.
