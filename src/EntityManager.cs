@@ -396,11 +396,11 @@ public class EntityManager : MonoBehaviour
 
 	        GameObject[] highlightObjects = new GameObject[weapon.rendererObjects.Length]; 
 
-			int num = weapon.rendererObjects.Length;
+			int numParts = weapon.rendererObjects.Length;
 			// Overlays are packed at the front of the array. Slots left over by null renderer
 			// entries stay null at the end.
 			int highlights = 0;
-			for (int i = 0; i < num; i++)
+			for (int i = 0; i < numParts; i++)
 			{
 				if (weapon.rendererObjects[i] != null)
 				{
@@ -446,8 +446,8 @@ public class EntityManager : MonoBehaviour
         {
             GameObject[] highlightObjects = HighlightedWeaponsObjects[index];
 
-            int weaponCount = highlightObjects.Length;
-			for (int part = 0; part < weaponCount; part++)
+            int numObjects = highlightObjects.Length;
+			for (int part = 0; part < numObjects; part++)
 			{
 	            Destroy(highlightObjects[part]);
 			}

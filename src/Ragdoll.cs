@@ -717,13 +717,13 @@ public class Ragdoll : MonoBehaviour
         // Includes point itself. Inactive children are not returned.
         Transform[] childTransforms = point.GetComponentsInChildren<Transform>();
         int transformsNum = childTransforms.Length;
-        int ragdollTransforms = ragdollRigidbodiesGOs.Length;
+        int numRagdollObjects = ragdollRigidbodiesGOs.Length;
 
-        bool[] rigidbodiesSevered = new bool[ragdollTransforms];
+        bool[] rigidbodiesSevered = new bool[numRagdollObjects];
 
         for (int i = 0; i < transformsNum; ++i)
         {
-            for (int j = 0; j < ragdollTransforms; ++j)
+            for (int j = 0; j < numRagdollObjects; ++j)
             {
                 if(ragdollRigidbodiesGOs[j] && ragdollRigidbodiesGOs[j].transform == childTransforms[i])
                 {
@@ -769,7 +769,7 @@ public class Ragdoll : MonoBehaviour
             }
         }
 
-        for(int i = 0; i < ragdollTransforms; ++i)
+        for(int i = 0; i < numRagdollObjects; ++i)
         {
             if (rigidbodiesSevered[i])
             {
