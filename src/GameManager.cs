@@ -152,7 +152,7 @@ public class GameManager : MonoBehaviour
                     InputSystem.EnableGameplayControls();
                     InputSystem.DisableMenuControls();
                 }
-                if (InputSystem.GetButtonDown(20) && (!Paused))
+                if (InputSystem.GetButtonDown(InputSystem.ActionPause) && (!Paused))
                 {
                     Pause();
                 }

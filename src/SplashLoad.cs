@@ -93,7 +93,7 @@ public class SplashLoad : MonoBehaviour
 		// application.
 		if (Time.realtimeSinceStartup > 0.3f)
 		{
-			if (InputSystem.GetButtonDown(20))
+			if (InputSystem.GetButtonDown(InputSystem.ActionPause))
 			{
 				if (!string.IsNullOrEmpty(LevelLoadOverride))
 				{
