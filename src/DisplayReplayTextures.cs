@@ -507,7 +507,7 @@ public class DisplayReplayTextures : MonoBehaviour
                 {
                     // Advances a tenth of the buffer per real second, so the full 10-second buffer
                     // plays at real speed.
-                    playbackTime += Time.unscaledDeltaTime / 10f;
+                    playbackTime += Time.unscaledDeltaTime / GifCapture.CaptureLengthSeconds;
 
                     // Wraps by the range length so the preview loops inside the chosen range.
                     while (playbackTime > actualEndTime)
@@ -570,9 +570,9 @@ public class DisplayReplayTextures : MonoBehaviour
                 {
                     // 1/20 s per frame matches the 20 fps capture rate, so the GIF plays at real
                     // speed.
-                    float framerate = 1f / 20f;
+                    float frameDelay = GifCapture.CaptureRate;
                     GifEncode.EncodeGIFStaged(Path.Combine(SaveManager.LocalGifDirectory(), "PTTRGif_" + TimeScaleManager.GetTimeString(true) + ".gif"),
-                        textures, textures[0].width, textures[0].height, framerate, 0, 5, 256);
+                        textures, textures[0].width, textures[0].height, frameDelay, 0, 5, 256);
 
                     waitingForGifCreation = true;
 
