@@ -280,21 +280,21 @@ public class GifCapture : MonoBehaviour
         // The active render texture is saved and put back after ReadPixels, which reads from
         // whatever is active.
         RenderTexture currentRenderTexture = RenderTexture.active;
-        Rect unitSquare = new Rect(0, 0, CaptureWidth, CaptureHeight);
+        Rect captureRect = new Rect(0, 0, CaptureWidth, CaptureHeight);
         Texture2D[] results = new Texture2D[numFrames];
-        Vector2 currentRatio = TextureSizeForCurrentRatio();
+        Vector2 targetSize = TextureSizeForCurrentRatio();
 
         for (int i = 0, currentFrame = firstFrame; i < numFrames; i++)
         {
             results[i] = new Texture2D(CaptureWidth, CaptureHeight, TextureFormat.RGB24, false);
             RenderTexture.active = Instance.textureArray[currentFrame];
-            results[i].ReadPixels(unitSquare, 0, 0);
+            results[i].ReadPixels(captureRect, 0, 0);
             results[i].Apply();
 
             //Scale
-            if (currentRatio.x != CaptureWidth || currentRatio.y != CaptureHeight)
+            if (targetSize.x != CaptureWidth || targetSize.y != CaptureHeight)
             {
-                TextureScale.Bilinear(results[i], Mathf.RoundToInt(currentRatio.x), Mathf.RoundToInt(currentRatio.y));
+                TextureScale.Bilinear(results[i], Mathf.RoundToInt(targetSize.x), Mathf.RoundToInt(targetSize.y));
             }
 
             currentFrame = (currentFrame + 1) % TotalCaptureFrames;
