@@ -385,7 +385,7 @@ public class MicroficheScroller : MonoBehaviour
         yield return new WaitForSeconds(0.2f);
 
         // Zoom lasts 0.1 to 0.4 s.
-        float t = Random.Range(FullScrollSpeedRecip, 0.4f);
+        float t = Random.Range(0.1f, 0.4f);
 
         float tRecip = 1.0f / t;
 
@@ -440,7 +440,7 @@ public class MicroficheScroller : MonoBehaviour
                 yield break;
             }
 
-            float t = Random.Range(FullScrollSpeedRecip, 0.4f);
+            float t = Random.Range(0.1f, 0.4f);
 
             float tRecip = 1.0f / t;
 
