@@ -22,7 +22,7 @@ public class EnemiesRemainingUI : MonoBehaviour
 
 	private int enemiesRemainingPrevious;
 	
-	private float t;
+	private float timeLeft;
 	
 	private void OnEnable()
 	{
@@ -50,26 +50,26 @@ public class EnemiesRemainingUI : MonoBehaviour
 				levelComplete = enemiesRemainingPrevious == 0;
 				counterText.text = enemiesRemainingPrevious.ToString();
 				// 11 s total: 6 s at full alpha, then a 5 s fade.
-				t = ShowTime + FadeTime;
+				timeLeft = ShowTime + FadeTime;
 			}
 			else
 			{
-				t = 0;
+				timeLeft = 0;
 			}
 		}
 		
-		if (t > 0)
+		if (timeLeft > 0)
 		{
-			t -= Time.unscaledDeltaTime;
+			timeLeft -= Time.unscaledDeltaTime;
 			
-			if (t > FadeTime)
+			if (timeLeft > FadeTime)
 			{
 				canvasGroup.alpha = 1;
 			}
-			else if (t > 0)
+			else if (timeLeft > 0)
 			{
-				// Quadratic. At t = 2.5 the fade amount is 0.5, giving alpha 0.25.
-				float fadeAmount = t * FadeTimeRecip;
+				// Quadratic. At timeLeft = 2.5 the fade amount is 0.5, giving alpha 0.25.
+				float fadeAmount = timeLeft * FadeTimeRecip;
 				// On zero remaining the canvas stays visible. The counter fades out while the
 				// level-complete text fades in.
 				if (levelComplete)
