@@ -314,11 +314,11 @@ public class GameManager : MonoBehaviour
         {
             if (EntityManager.MainPlayer.raging)
             {
-                TimeScaleManager.SetTimeScale(0.2f);
+                TimeScaleManager.SetTimeScale(Player.BerserkTimeScale);
             }
             else if (EntityManager.MainPlayer.sniping)
             {
-                TimeScaleManager.SetTimeScale(0.1f);
+                TimeScaleManager.SetTimeScale(Player.SmiteTimeScale);
             }
             else
             {
