@@ -61,7 +61,7 @@ public class EnemyNonCombatAnimation : ScriptableObject
 			if(leftHandProp.handednessDependant == false || leftHandProp.handednessDependant == true && isLeftHanded == true)
 			{
 				// Left Hand Prop
-				leftHandPropInstance = GameObject.Instantiate(leftHandProp.prop) as GameObject;
+				leftHandPropInstance = GameObject.Instantiate(leftHandProp.prop);
 				
 				// Parent
 				Transform t = leftHandPropInstance.transform;
@@ -90,7 +90,7 @@ public class EnemyNonCombatAnimation : ScriptableObject
 			if(rightHandProp.handednessDependant == false || rightHandProp.handednessDependant == true && isLeftHanded == false)
 			{	
 				// Right Hand Prop
-				rightHandPropInstance = GameObject.Instantiate(rightHandProp.prop) as GameObject;
+				rightHandPropInstance = GameObject.Instantiate(rightHandProp.prop);
 				
 				// Parent
 				Transform t = rightHandPropInstance.transform;
