@@ -126,14 +126,14 @@ public class PTTRFirstPersonController : MonoBehaviour
         {
             RotateView();
 
-            if (InputSystem.GetButtonDown(11))
+            if (InputSystem.GetButtonDown(InputSystem.ActionJump))
             {
                 // A jump press is buffered: a press made while grounded stays valid for 2 s, one
                 // made in the air for 0.1 s, so a press just before landing still jumps.
                 jumpButtonPressedTime = Time.time + (m_CharacterController.isGrounded ? 2.0f : 0.1f);
             }
 
-            m_Crouching = InputSystem.GetButton(23);
+            m_Crouching = InputSystem.GetButton(InputSystem.ActionCrouch);
 
             if (m_Crouching)
             {
@@ -262,7 +262,7 @@ public class PTTRFirstPersonController : MonoBehaviour
 
     private void DoFixedUpdate()
     {
-        float fixedDeltaTime = Time.deltaTime;
+        float deltaTime = Time.deltaTime;
 
         GetInput(out speed);
         // always move along the camera forward as it is the direction that it being aimed at
@@ -344,16 +344,16 @@ public class PTTRFirstPersonController : MonoBehaviour
         else if (!DebugManager.FreeCam)
         {
             // Falldown sequence!
-            m_MoveDir += Physics.gravity * m_GravityMultiplier * fixedDeltaTime;
+            m_MoveDir += Physics.gravity * m_GravityMultiplier * deltaTime;
         }
 
         if (DebugManager.FreeCam)
         {
-            transform.Translate(m_MoveDir * fixedDeltaTime, Space.World);
+            transform.Translate(m_MoveDir * deltaTime, Space.World);
         }
         else
         {
-            m_CollisionFlags = m_CharacterController.Move(m_MoveDir * fixedDeltaTime);
+            m_CollisionFlags = m_CharacterController.Move(m_MoveDir * deltaTime);
         }
         ProgressStepCycle(speed);
         UpdateCameraPosition(speed);
@@ -438,14 +438,14 @@ public class PTTRFirstPersonController : MonoBehaviour
 
 	private SoundSurface.SurfaceType SurfaceTypeUnderFoot(bool underLeftFoot = true)
 	{
-		Vector3 lPos = underLeftFoot ? leftFoot.position : rightFoot.position;
+		Vector3 footPosition = underLeftFoot ? leftFoot.position : rightFoot.position;
 		
 		SoundSurface.SurfaceType surfaceType = SoundSurface.SurfaceType.Default;
 
 		RaycastHit floorHit;
 		// The ray reaches 0.5 below the foot. With no hit, or no SoundSurface on the collider, the
 		// surface is Default.
-		if (Physics.Raycast(lPos, Vector3Down, out floorHit, 0.5f, soundSurfaceLayerMask))
+		if (Physics.Raycast(footPosition, Vector3Down, out floorHit, 0.5f, soundSurfaceLayerMask))
         {
             SoundSurface floorSurface = floorHit.collider.GetComponent<SoundSurface>();
 			
