@@ -343,8 +343,8 @@ public class WeaponAttack : MonoBehaviour
                 RaycastHit colliderHit;
                 WeaponChild weaponChild = null;
                 WorldButton worldButton = null;
-                screenPos.x = (float)Screen.width * 0.5f;
-                screenPos.y = (float)Screen.height * 0.5f;
+                screenPos.x = Screen.width * 0.5f;
+                screenPos.y = Screen.height * 0.5f;
                 screenPos.z = mainCamera.nearClipPlane;
 
                 Ray ray = mainCamera.ScreenPointToRay(screenPos);
@@ -608,14 +608,14 @@ public class WeaponAttack : MonoBehaviour
 
             if (isSniping && InputSystem.GetButtonDown(InputInfo.FIRE1) && FingerGunIsIdle())
             {
-                screenPos.x = (float)Screen.width * 0.5f;
-                screenPos.y = (float)Screen.height * 0.5f;
+                screenPos.x = Screen.width * 0.5f;
+                screenPos.y = Screen.height * 0.5f;
                 screenPos.z = mainCamera.nearClipPlane;
 
                 RaycastHit colliderHit;
 
                 Ray ray = mainCamera.ScreenPointToRay(screenPos);
-                if (Physics.Raycast(ray, out colliderHit, 100f, (int)EntityManager.MainPlayer.snipeLayerMask))
+                if (Physics.Raycast(ray, out colliderHit, 100f, EntityManager.MainPlayer.snipeLayerMask))
                 {
                     Enemy e = colliderHit.collider.GetComponentInParent<Enemy>();
                     // Only living enemies that have not been smitten within the last second. The
