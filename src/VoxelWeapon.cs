@@ -37,10 +37,10 @@ public class VoxelWeapon : MonoBehaviour
 	
 	// Previous positions. 
 	private int					previousPosIndex = 7;
-	private Vector3[]			previousPosition = new Vector3[8];
-	private Vector3[]			previousForward = new Vector3[8];
-	private Vector3[]			previousRight = new Vector3[8];
-	private Vector3[]			previousUp = new Vector3[8];
+	private Vector3[]			previousPosition = new Vector3[PreviousPosBufferLength];
+	private Vector3[]			previousForward = new Vector3[PreviousPosBufferLength];
+	private Vector3[]			previousRight = new Vector3[PreviousPosBufferLength];
+	private Vector3[]			previousUp = new Vector3[PreviousPosBufferLength];
 	
 	// Collision.
 	private Collider			thisCollider;
@@ -212,7 +212,7 @@ public class VoxelWeapon : MonoBehaviour
 		
 		// Every history slot is filled with the current pose so the first swing does not sweep
 		// from the world origin or from a stale pose.
-		for ( int i=0; i < 8; ++i )
+		for ( int i=0; i < PreviousPosBufferLength; ++i )
 		{
 			previousPosition[i] = transform.position;
 			previousForward[i] = transform.forward;
