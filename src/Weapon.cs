@@ -612,7 +612,7 @@ public class Weapon : WeaponBase {
     }
 
     public override bool DamageWeapon(float amount, bool wasBlocking = false) {
-        bool weaponBroken = false;
+        bool weaponDamaged = false;
         if (!CheatsManager.UnbreakableWeapons) {
             // Damage starts only after numHitsBeforeDamage hits, or numBlocksBeforeDamage blocks.
             // Health never goes below 0. A true return means damage was applied, and Hit uses it
@@ -623,19 +623,19 @@ public class Weapon : WeaponBase {
                     health = 0;
                 }
 
-                weaponBroken = true;
+                weaponDamaged = true;
             }
         }
 
-        return weaponBroken;
+        return weaponDamaged;
     }
 
     public override void StabInto(Transform otherTransform, Vector3 hitOffset, Vector3 normal, Vector3 hitPoint, Vector3 hitFromPoint) {
         if (attemptToFixStabPosition) {
             Vector3 offset = hitPoint - transform.position;
-            float dist = offset.sqrMagnitude;
-            if (dist > MinDistanceForFixPositionSqr) {
-                float distMag = Mathf.Sqrt(dist);
+            float distSqr = offset.sqrMagnitude;
+            if (distSqr > MinDistanceForFixPositionSqr) {
+                float distMag = Mathf.Sqrt(distSqr);
                 float distAddOn = distMag - MinDistanceForFixPosition;
                 transform.position += offset * (distAddOn / distMag);
             }
@@ -669,7 +669,7 @@ public class Weapon : WeaponBase {
         else {
             bool damaged = false;
             bool stuckIn = false;
-            bool weaponBroken = false;
+            bool weaponDamaged = false;
 
             StopWooshSound();
             StopThrowSound();
@@ -685,7 +685,7 @@ public class Weapon : WeaponBase {
                 }
 
                 if (playerHitting && !enemyDead) {
-                    weaponBroken = DamageWeapon(weaponDamageAmountOnHit);
+                    weaponDamaged = DamageWeapon(weaponDamageAmountOnHit);
                 }
 
                 // The impact animation amount ranges from half to the full impactAnimationAmount.
@@ -710,7 +710,7 @@ public class Weapon : WeaponBase {
                 }
 
                 if (held || thrown) {
-                    if (wasLastHeldByPlayer && weaponBroken) {
+                    if (wasLastHeldByPlayer && weaponDamaged) {
                         // Health fraction h = health * healthRecip is reshaped to 1 - (1 - h)^2.5,
                         // so chances stay close to their full-health values until health is low.
                         // With h = 0.5 this gives 1 - 0.177 = 0.823; h = 1 gives 1 and h = 0 gives
@@ -784,7 +784,7 @@ public class Weapon : WeaponBase {
                     }
                 }
 
-                if (weaponBroken && !stuckIn && successHit) {
+                if (weaponDamaged && !stuckIn && successHit) {
                     if (thrown || (weaponAttack && (weaponAttack.isSwinging || weaponAttack.isStabbing))) {
                         CheckForBreak(-normal, false, enemyDead ? 0.1f : 1f, false);
                     }
