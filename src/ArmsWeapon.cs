@@ -42,7 +42,7 @@ public class ArmsWeapon : WeaponBase
 			{
 				// Drops hits older than 0.1 s. The i-- keeps the index on the element that
 				// RemoveAt shifted down.
-				if (Time.time - enemyHits[i].hitTime > 0.1f)
+				if (Time.time - enemyHits[i].hitTime > TimeBetweenEnemyHits)
 				{
 					enemyHits.RemoveAt(i);
 					i--;

@@ -254,7 +254,7 @@ public class Weapon : WeaponBase {
             int numEnemyHits = enemyHits.Count;
             for (int i = 0; i < numEnemyHits; i++) {
                 // Hit records older than 0.1 seconds are dropped.
-                if (Time.time - enemyHits[i].hitTime > 0.1f) {
+                if (Time.time - enemyHits[i].hitTime > TimeBetweenEnemyHits) {
                     enemyHits.RemoveAt(i);
                     i--;
                     numEnemyHits = enemyHits.Count;
@@ -589,7 +589,7 @@ public class Weapon : WeaponBase {
             return;
         }
 
-        if (Time.time < EnvironmentCollisionTime + 1) {
+        if (Time.time < EnvironmentCollisionTime + MinTimeBetweenHitBreakChecks) {
             return;
         }
 
