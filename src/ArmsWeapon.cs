@@ -114,12 +114,8 @@ public class ArmsWeapon : WeaponBase
 
 			if (forcePlayerForwardForKnockback)
 			{
-				var a = EntityManager.MainPlayerTransform.forward;
-				var b = -normal;
-				var amount = 0.3f;
-
 				// Mixes the two directions 70% player forward and 30% into the surface.
-				damageDirection = Vector3.Lerp(a, b, amount);
+				damageDirection = Vector3.Lerp(EntityManager.MainPlayerTransform.forward, -normal, 0.3f);
 			}
 			else
 			{
