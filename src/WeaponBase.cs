@@ -256,7 +256,7 @@ public class WeaponBase : MonoBehaviour
 		// Returns false for an enemy hit within TimeBetweenEnemyHits, so several pieces or
 		// contacts on one swing count as one hit; an enemy seen for the first time is always
 		// accepted and recorded.
-		for (int i = enemyHits.Count, index = 0; index < i; index++)
+		for (int count = enemyHits.Count, index = 0; index < count; index++)
 		{
 			// Entries whose enemy has been destroyed are skipped but stay in the list.
 			if (enemyHits[index].enemy && enemyHits[index].enemy == enemy)
