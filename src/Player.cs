@@ -360,17 +360,16 @@ public class Player : MonoBehaviour, IEnemyTarget {
             if (t < 0) t = 0.0f;
 
             // do vignette and colourmap changes
-            float ttr = t * tRecip;
-            rageIntensity = 1f - ttr;
+            rageIntensity = 1f - t * tRecip;
 
             if (!startedVibrating && t < 0.85) {
                 startedVibrating = true;
                 InputSystem.Vibrate(1f, 1f, 0.85f);
             }
 
-            float lT = Mathf.Pow(rageIntensity, 2.0f);
-            colourGrading.BlendAmount = lT * LevelSetup.Instance.BerserkBlendAmount;
-            vignette.intensity = Mathf.Lerp(VignetteNormal, VignetteRage, lT);
+            float easedIntensity = Mathf.Pow(rageIntensity, 2.0f);
+            colourGrading.BlendAmount = easedIntensity * LevelSetup.Instance.BerserkBlendAmount;
+            vignette.intensity = Mathf.Lerp(VignetteNormal, VignetteRage, easedIntensity);
 
             if (GameManager.DeadOrWon) {
 
