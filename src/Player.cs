@@ -594,7 +594,7 @@ public class Player : MonoBehaviour, IEnemyTarget {
 
         Instantiate(EntityManager.Instance.pushEffect, this.transform.position + (Vector3.up * 0.3f), Quaternion.identity);
 
-        t = SmiteTimeScale;
+        t = 0.1f;
 
         while (t > 0f) {
             t -= Time.deltaTime;
@@ -606,7 +606,7 @@ public class Player : MonoBehaviour, IEnemyTarget {
             colourGrading.BlendAmount = 1f;
         }
 
-        t = SmiteTimeScale;
+        t = 0.1f;
 
         while (t > 0f) {
             t -= Time.deltaTime;
@@ -679,7 +679,7 @@ public class Player : MonoBehaviour, IEnemyTarget {
         float damageAngle = Vector3.Angle(Player.Vector3Forward, vecForDamageAngle);
 		if (blocking && damageAngle < MaxBlockAngle) {
 			JALVIRIOSoundManager.PlayOneShot(blockSound, this.transform.position, JALVIRIOSoundManager.SoundType.Effect);
-            float blockDamage = damageAmount - (weaponAttack.currentWeapon ? (weaponAttack.currentWeapon.blockStrength * SmiteTimeScale) : SmiteTimeScale);
+            float blockDamage = damageAmount - (weaponAttack.currentWeapon ? (weaponAttack.currentWeapon.blockStrength * 0.1f) : WeaponBase.StandardBlockStrength);
 
             if (blockDamage > 0) {
                 if (bloodOverlay) {
