@@ -437,7 +437,7 @@ public class Player : MonoBehaviour, IEnemyTarget {
         weaponAttack.StartSniping();
         weaponAttack.Power3Animation();
         StartCoroutine(Power3Part2());
-        PowerHUD.Instance.HighlightBits(20, 60);
+        PowerHUD.Instance.HighlightBits((int) ForcePushRequiredPower, (int) SniperRequiredPower);
         #if DEBUG_ANALYTICS
                 Debug.Log("Power3Used");
         #else
