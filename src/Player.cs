@@ -811,8 +811,8 @@ public class Player : MonoBehaviour, IEnemyTarget {
             if (disableWhenDead[i]) disableWhenDead[i].enabled = false;
         }
 
-        SimpleMouseRotator[] smr = GetComponentsInChildren<SimpleMouseRotator>();
-        for (int i = 0; i < smr.Length; i++) smr[i].enabled = false;
+        SimpleMouseRotator[] mouseRotators = GetComponentsInChildren<SimpleMouseRotator>();
+        for (int i = 0; i < mouseRotators.Length; i++) mouseRotators[i].enabled = false;
 
         weaponAttack.SetArmVisibility(false);
         weaponAttack.SetLegVisibility(false);
