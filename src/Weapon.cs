@@ -202,10 +202,8 @@ public class Weapon : WeaponBase {
     }
 
     private void FixedUpdate() {
-        float time = Time.time;
-
         // Thrown
-        if (thrown && time - throwTime > 0.5f) {
+        if (thrown && Time.time - throwTime > 0.5f) {
             if (thisRigidbody.velocity.sqrMagnitude < minThrowVelocitySqr) {
                 SetLayerRecursive(gameObject, LayerManager.UnusedWeaponLayer);
                 StopThrowSound();
