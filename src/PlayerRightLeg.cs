@@ -9,11 +9,11 @@ public class PlayerRightLeg : MonoBehaviour
 	{
 		// forward.y is negative when looking down. The leg moves by offsetMax scaled by how far
 		// down the camera points, up to offsetMax when looking straight down.
-		float cameraRotation = cameraTransform.forward.y;
+		float cameraForwardY = cameraTransform.forward.y;
 
-		if (cameraRotation < 0.0f)
+		if (cameraForwardY < 0.0f)
 		{
-            transform.Translate(offsetMax * -cameraRotation, Space.Self);
+            transform.Translate(offsetMax * -cameraForwardY, Space.Self);
         }
 	}
 }
