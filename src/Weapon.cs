@@ -484,9 +484,9 @@ public class Weapon : WeaponBase {
 
         SetLayerRecursive(gameObject, environmentOnlyCollision ? LayerManager.EnvironmentOnlyLayer : LayerManager.DefaultLayer);
 
-        WeaponChild[] childrenColliders = GetComponentsInChildren<WeaponChild>();
-        for (int i = 0, l = childrenColliders.Length; i < l; i++) {
-            Destroy(childrenColliders[i]);
+        WeaponChild[] weaponChildren = GetComponentsInChildren<WeaponChild>();
+        for (int i = 0, l = weaponChildren.Length; i < l; i++) {
+            Destroy(weaponChildren[i]);
         }
 
         for (int i = 0, l = voxelWeapons.Length; i < l; i++) {
@@ -717,7 +717,7 @@ public class Weapon : WeaponBase {
                         // Skewed roll 1 - (1 - u)^1.5 leans towards high values, so it beats the
                         // chance less often than a plain uniform roll would. With u = 0.5 it gives
                         // 0.646.
-                        float randomWithAnimCheck = 1f - Mathf.Pow(1 - Random.value, 1.5f);
+                        float skewedRoll = 1f - Mathf.Pow(1 - Random.value, 1.5f);
                         float stickInBase = 0;
                         float stickInMax = 1;
                         if (weaponAttack != null && weaponAttack.isStabbing) {
@@ -739,7 +739,7 @@ public class Weapon : WeaponBase {
                         if (stickInMax > 0.3f || healthPercent < 0.75f) {
                             // Sticks in when the skewed roll is at or below the interpolated
                             // chance.
-                            if (randomWithAnimCheck - stickInBase <= 0) {
+                            if (skewedRoll - stickInBase <= 0) {
                                 stuckIn = true;
                                 if (thrown) {
                                     StabInto(bodyPart.transform, point - farPoint, normal, point, hitFromPoint);
@@ -832,10 +832,10 @@ public class Weapon : WeaponBase {
         // Hit passes 0.1 when the enemy was already dead, so breaking on a corpse is ten times
         // less likely.
         chance *= chanceMod;
-        float randomWithAnimCheck = 1f - Mathf.Pow(1 - Random.value, 1.5f);
+        float skewedRoll = 1f - Mathf.Pow(1 - Random.value, 1.5f);
         // Same gate and skewed roll as the stick-in check in Hit.
         if (breakChanceMax > 0.3f || healthPercent < 0.75f) {
-            if (randomWithAnimCheck - chance <= 0) {
+            if (skewedRoll - chance <= 0) {
                 // Held state and attacker are copied into locals before DropWeapon. That way the
                 // replacement can still be handed to the same attacker even if dropping changes
                 // these fields.
