@@ -360,17 +360,16 @@ public class Player : MonoBehaviour, IEnemyTarget {
             if (t < 0) t = 0.0f;
 
             // do vignette and colourmap changes
-            float ttr = t * tRecip;
-            rageIntensity = 1f - ttr;
+            rageIntensity = 1f - t * tRecip;
 
             if (!startedVibrating && t < 0.85) {
                 startedVibrating = true;
                 InputSystem.Vibrate(1f, 1f, 0.85f);
             }
 
-            float lT = Mathf.Pow(rageIntensity, 2.0f);
-            colourGrading.BlendAmount = lT * LevelSetup.Instance.BerserkBlendAmount;
-            vignette.intensity = Mathf.Lerp(VignetteNormal, VignetteRage, lT);
+            float easedIntensity = Mathf.Pow(rageIntensity, 2.0f);
+            colourGrading.BlendAmount = easedIntensity * LevelSetup.Instance.BerserkBlendAmount;
+            vignette.intensity = Mathf.Lerp(VignetteNormal, VignetteRage, easedIntensity);
 
             if (GameManager.DeadOrWon) {
 
@@ -438,7 +437,7 @@ public class Player : MonoBehaviour, IEnemyTarget {
         weaponAttack.StartSniping();
         weaponAttack.Power3Animation();
         StartCoroutine(Power3Part2());
-        PowerHUD.Instance.HighlightBits(20, 60);
+        PowerHUD.Instance.HighlightBits((int) ForcePushRequiredPower, (int) SniperRequiredPower);
         #if DEBUG_ANALYTICS
                 Debug.Log("Power3Used");
         #else
@@ -595,7 +594,7 @@ public class Player : MonoBehaviour, IEnemyTarget {
 
         Instantiate(EntityManager.Instance.pushEffect, this.transform.position + (Vector3.up * 0.3f), Quaternion.identity);
 
-        t = SmiteTimeScale;
+        t = 0.1f;
 
         while (t > 0f) {
             t -= Time.deltaTime;
@@ -607,7 +606,7 @@ public class Player : MonoBehaviour, IEnemyTarget {
             colourGrading.BlendAmount = 1f;
         }
 
-        t = SmiteTimeScale;
+        t = 0.1f;
 
         while (t > 0f) {
             t -= Time.deltaTime;
@@ -680,7 +679,7 @@ public class Player : MonoBehaviour, IEnemyTarget {
         float damageAngle = Vector3.Angle(Player.Vector3Forward, vecForDamageAngle);
 		if (blocking && damageAngle < MaxBlockAngle) {
 			JALVIRIOSoundManager.PlayOneShot(blockSound, this.transform.position, JALVIRIOSoundManager.SoundType.Effect);
-            float blockDamage = damageAmount - (weaponAttack.currentWeapon ? (weaponAttack.currentWeapon.blockStrength * SmiteTimeScale) : SmiteTimeScale);
+            float blockDamage = damageAmount - (weaponAttack.currentWeapon ? (weaponAttack.currentWeapon.blockStrength * 0.1f) : WeaponBase.StandardBlockStrength);
 
             if (blockDamage > 0) {
                 if (bloodOverlay) {
@@ -812,8 +811,8 @@ public class Player : MonoBehaviour, IEnemyTarget {
             if (disableWhenDead[i]) disableWhenDead[i].enabled = false;
         }
 
-        SimpleMouseRotator[] smr = GetComponentsInChildren<SimpleMouseRotator>();
-        for (int i = 0; i < smr.Length; i++) smr[i].enabled = false;
+        SimpleMouseRotator[] mouseRotators = GetComponentsInChildren<SimpleMouseRotator>();
+        for (int i = 0; i < mouseRotators.Length; i++) mouseRotators[i].enabled = false;
 
         weaponAttack.SetArmVisibility(false);
         weaponAttack.SetLegVisibility(false);

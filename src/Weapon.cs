@@ -202,10 +202,8 @@ public class Weapon : WeaponBase {
     }
 
     private void FixedUpdate() {
-        float time = Time.time;
-
         // Thrown
-        if (thrown && time - throwTime > 0.5f) {
+        if (thrown && Time.time - throwTime > 0.5f) {
             if (thisRigidbody.velocity.sqrMagnitude < minThrowVelocitySqr) {
                 SetLayerRecursive(gameObject, LayerManager.UnusedWeaponLayer);
                 StopThrowSound();
@@ -254,7 +252,7 @@ public class Weapon : WeaponBase {
             int numEnemyHits = enemyHits.Count;
             for (int i = 0; i < numEnemyHits; i++) {
                 // Hit records older than 0.1 seconds are dropped.
-                if (Time.time - enemyHits[i].hitTime > 0.1f) {
+                if (Time.time - enemyHits[i].hitTime > TimeBetweenEnemyHits) {
                     enemyHits.RemoveAt(i);
                     i--;
                     numEnemyHits = enemyHits.Count;
@@ -486,9 +484,9 @@ public class Weapon : WeaponBase {
 
         SetLayerRecursive(gameObject, environmentOnlyCollision ? LayerManager.EnvironmentOnlyLayer : LayerManager.DefaultLayer);
 
-        WeaponChild[] childrenColliders = GetComponentsInChildren<WeaponChild>();
-        for (int i = 0, l = childrenColliders.Length; i < l; i++) {
-            Destroy(childrenColliders[i]);
+        WeaponChild[] weaponChildren = GetComponentsInChildren<WeaponChild>();
+        for (int i = 0, l = weaponChildren.Length; i < l; i++) {
+            Destroy(weaponChildren[i]);
         }
 
         for (int i = 0, l = voxelWeapons.Length; i < l; i++) {
@@ -589,7 +587,7 @@ public class Weapon : WeaponBase {
             return;
         }
 
-        if (Time.time < EnvironmentCollisionTime + 1) {
+        if (Time.time < EnvironmentCollisionTime + MinTimeBetweenHitBreakChecks) {
             return;
         }
 
@@ -612,7 +610,7 @@ public class Weapon : WeaponBase {
     }
 
     public override bool DamageWeapon(float amount, bool wasBlocking = false) {
-        bool weaponBroken = false;
+        bool weaponDamaged = false;
         if (!CheatsManager.UnbreakableWeapons) {
             // Damage starts only after numHitsBeforeDamage hits, or numBlocksBeforeDamage blocks.
             // Health never goes below 0. A true return means damage was applied, and Hit uses it
@@ -623,19 +621,19 @@ public class Weapon : WeaponBase {
                     health = 0;
                 }
 
-                weaponBroken = true;
+                weaponDamaged = true;
             }
         }
 
-        return weaponBroken;
+        return weaponDamaged;
     }
 
     public override void StabInto(Transform otherTransform, Vector3 hitOffset, Vector3 normal, Vector3 hitPoint, Vector3 hitFromPoint) {
         if (attemptToFixStabPosition) {
             Vector3 offset = hitPoint - transform.position;
-            float dist = offset.sqrMagnitude;
-            if (dist > MinDistanceForFixPositionSqr) {
-                float distMag = Mathf.Sqrt(dist);
+            float distSqr = offset.sqrMagnitude;
+            if (distSqr > MinDistanceForFixPositionSqr) {
+                float distMag = Mathf.Sqrt(distSqr);
                 float distAddOn = distMag - MinDistanceForFixPosition;
                 transform.position += offset * (distAddOn / distMag);
             }
@@ -669,7 +667,7 @@ public class Weapon : WeaponBase {
         else {
             bool damaged = false;
             bool stuckIn = false;
-            bool weaponBroken = false;
+            bool weaponDamaged = false;
 
             StopWooshSound();
             StopThrowSound();
@@ -685,7 +683,7 @@ public class Weapon : WeaponBase {
                 }
 
                 if (playerHitting && !enemyDead) {
-                    weaponBroken = DamageWeapon(weaponDamageAmountOnHit);
+                    weaponDamaged = DamageWeapon(weaponDamageAmountOnHit);
                 }
 
                 // The impact animation amount ranges from half to the full impactAnimationAmount.
@@ -710,7 +708,7 @@ public class Weapon : WeaponBase {
                 }
 
                 if (held || thrown) {
-                    if (wasLastHeldByPlayer && weaponBroken) {
+                    if (wasLastHeldByPlayer && weaponDamaged) {
                         // Health fraction h = health * healthRecip is reshaped to 1 - (1 - h)^2.5,
                         // so chances stay close to their full-health values until health is low.
                         // With h = 0.5 this gives 1 - 0.177 = 0.823; h = 1 gives 1 and h = 0 gives
@@ -719,7 +717,7 @@ public class Weapon : WeaponBase {
                         // Skewed roll 1 - (1 - u)^1.5 leans towards high values, so it beats the
                         // chance less often than a plain uniform roll would. With u = 0.5 it gives
                         // 0.646.
-                        float randomWithAnimCheck = 1f - Mathf.Pow(1 - Random.value, 1.5f);
+                        float skewedRoll = 1f - Mathf.Pow(1 - Random.value, 1.5f);
                         float stickInBase = 0;
                         float stickInMax = 1;
                         if (weaponAttack != null && weaponAttack.isStabbing) {
@@ -741,7 +739,7 @@ public class Weapon : WeaponBase {
                         if (stickInMax > 0.3f || healthPercent < 0.75f) {
                             // Sticks in when the skewed roll is at or below the interpolated
                             // chance.
-                            if (randomWithAnimCheck - stickInBase <= 0) {
+                            if (skewedRoll - stickInBase <= 0) {
                                 stuckIn = true;
                                 if (thrown) {
                                     StabInto(bodyPart.transform, point - farPoint, normal, point, hitFromPoint);
@@ -784,7 +782,7 @@ public class Weapon : WeaponBase {
                     }
                 }
 
-                if (weaponBroken && !stuckIn && successHit) {
+                if (weaponDamaged && !stuckIn && successHit) {
                     if (thrown || (weaponAttack && (weaponAttack.isSwinging || weaponAttack.isStabbing))) {
                         CheckForBreak(-normal, false, enemyDead ? 0.1f : 1f, false);
                     }
@@ -834,10 +832,10 @@ public class Weapon : WeaponBase {
         // Hit passes 0.1 when the enemy was already dead, so breaking on a corpse is ten times
         // less likely.
         chance *= chanceMod;
-        float randomWithAnimCheck = 1f - Mathf.Pow(1 - Random.value, 1.5f);
+        float skewedRoll = 1f - Mathf.Pow(1 - Random.value, 1.5f);
         // Same gate and skewed roll as the stick-in check in Hit.
         if (breakChanceMax > 0.3f || healthPercent < 0.75f) {
-            if (randomWithAnimCheck - chance <= 0) {
+            if (skewedRoll - chance <= 0) {
                 // Held state and attacker are copied into locals before DropWeapon. That way the
                 // replacement can still be handed to the same attacker even if dropping changes
                 // these fields.
