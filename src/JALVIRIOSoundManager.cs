@@ -145,13 +145,13 @@ public class JALVIRIOSoundManager : MonoBehaviour
 			CachedAudioSources.Push(jalvirioSoundSource);
 		}
 
-        Array arr = Enum.GetValues(typeof(SurfaceType));
+        Array surfaceTypes = Enum.GetValues(typeof(SurfaceType));
 
         // Only pairs with outer <= inner are created, so lookups must put the smaller surface
         // first.
-        for (int outer = 0; outer < arr.Length; ++outer) 
+        for (int outer = 0; outer < surfaceTypes.Length; ++outer) 
         {
-            for (int inner = outer; inner < arr.Length; ++inner)
+            for (int inner = outer; inner < surfaceTypes.Length; ++inner)
             {
                 ImpactSoundsMap[new SurfaceTypePair((SurfaceType)outer, (SurfaceType)inner)] = new List<ImpactSound>(16);
             }
