@@ -100,9 +100,7 @@ public class InputSystem : MonoBehaviour
             Debug.Log("First run of version 0.2.0. Resetting controls.");
 
             // Loading the default maps for each controller type in use replaces any saved rebinds.
-            IEnumerable<ControllerMap> maps = Player1.controllers.maps.GetAllMaps();
-
-            foreach (ControllerMap map in maps)
+            foreach (ControllerMap map in Player1.controllers.maps.GetAllMaps())
             {
                 Player1.controllers.maps.LoadDefaultMaps(map.controllerType);
             }
