@@ -398,7 +398,7 @@ public class Enemy : MonoBehaviour, IEnemyTarget
 
         if (nonCombatAnimaton)
         {
-            nonCombatAnimaton = Instantiate(nonCombatAnimaton) as EnemyNonCombatAnimation;
+            nonCombatAnimaton = Instantiate(nonCombatAnimaton);
         }
 
         CharacterManager.AddEnemy(this);
