@@ -1353,22 +1353,21 @@ public class Enemy : MonoBehaviour, IEnemyTarget
         Vector3 myPos = transform.position;
         myPos.y += 0.5f;
 
-        Collider[] weapons = Physics.OverlapSphere(myPos, CheckForWeaponRange, LayerManager.UnusedWeaponsMask,
+        Collider[] weaponColliders = Physics.OverlapSphere(myPos, CheckForWeaponRange, LayerManager.UnusedWeaponsMask,
             QueryTriggerInteraction.Ignore);
-        int numWeapons = weapons.Length;
+        int numWeaponColliders = weaponColliders.Length;
         int numMatchingWeapons = 0;
         weaponToPickUp = null;
         float bestWeaponDist = 10000;
-        for (int i = 0; i < numWeapons; i++)
+        for (int i = 0; i < numWeaponColliders; i++)
         {
-            Weapon w = weapons[i].GetComponentInParent<Weapon>();
+            Weapon w = weaponColliders[i].GetComponentInParent<Weapon>();
             // Weapons that are claimed, that enemies may not pick up, or that need two hands when
             // an arm is missing are skipped.
             if (w && w.canBePickedUpByEnemies && !w.claimed && (w.weaponHoldType == Weapon.WeaponHoldType.OneHanded || leftArmInTact && rightArmInTact))
             {
                 bool found = false;
-                int numMatches = numMatchingWeapons;
-                for (int j = 0; j < numMatches; j++)
+                for (int j = 0; j < numMatchingWeapons; j++)
                 {
                     if (foundWeapons[j] == w)
                     {
