@@ -23,7 +23,7 @@ public class Enemy : MonoBehaviour, IEnemyTarget
     private const float MaxTimeBetweenAttacksAngry = 2f;
     private const float MaxAttackDamageWaitTime = 1.5f;
     private const float MaxAfterAttackDamageWaitTime = 2f;
-    private const float MinVelocityForAnimation = 0.01f;
+    private const float MinVelocityForAnimationSqr = 0.01f;
     private const float AnimationVelocityChangeSpeed = 10f;
     private const float chanceToPickUpWeaponNormal = 0.2f;
     private const float chanceToPickUpWeaponAngry = 0.6f;
@@ -1079,7 +1079,7 @@ public class Enemy : MonoBehaviour, IEnemyTarget
                     // 0.1 m/s. The speed is scaled by 1/3.5 and smoothed. Example: 3.5 m/s eases
                     // toward 1.
                     float speedSqr = Velocity.sqrMagnitude;
-                    if (speedSqr < MinVelocityForAnimation)
+                    if (speedSqr < MinVelocityForAnimationSqr)
                     {
                         thisAnimator.SetFloat(AnimationVelocity, 0f);
                     }
