@@ -147,8 +147,7 @@ public class EntityManager : MonoBehaviour
                 weapon = Instance.hardWeapons[Random.Range(0, Instance.hardWeapons.Length)];
             }
         }
-        GameObject tempWeapon = (GameObject)Instantiate(weapon.gameObject);
-        return tempWeapon.GetComponent<Weapon>();
+        return Instantiate(weapon.gameObject).GetComponent<Weapon>();
     }
 
     public static void SetPlayer(Player player)
@@ -164,13 +163,13 @@ public class EntityManager : MonoBehaviour
     {
         // Offset 0.1 units along direction so the particles sit just off the surface, facing the
         // hit. Parenting keeps them attached as the target moves.
-        Transform newTransform = ((GameObject)Instantiate(Instance.bluntHitParticles, position + (direction * 0.1f), Quaternion.LookRotation(direction))).transform;
+        Transform newTransform = Instantiate(Instance.bluntHitParticles, position + (direction * 0.1f), Quaternion.LookRotation(direction)).transform;
         newTransform.parent = parent;
     }
 
     public static void BluntWoundEffectMinor(Transform parent, Vector3 position, Vector3 direction)
     {
-        Transform newTransform = ((GameObject)Instantiate(Instance.bluntHitMinorParticles, position + (direction * 0.1f), Quaternion.LookRotation(direction))).transform;
+        Transform newTransform = Instantiate(Instance.bluntHitMinorParticles, position + (direction * 0.1f), Quaternion.LookRotation(direction)).transform;
         newTransform.parent = parent;
     }
 
@@ -598,7 +597,7 @@ public class EntityManager : MonoBehaviour
     /// </summary>
     public static void SniperShoot(Vector3 targetPos)
     {
-        SniperBullet shot = ((GameObject)Instantiate(Instance.sniperBullet, SniperPosition, Quaternion.identity)).GetComponent<SniperBullet>();
+        SniperBullet shot = Instantiate(Instance.sniperBullet, SniperPosition, Quaternion.identity).GetComponent<SniperBullet>();
         shot.Setup(SniperPosition, targetPos);
     }
 
