@@ -332,8 +332,8 @@ public class Ragdoll : MonoBehaviour
                 Vector3 ragdolledFeetVector = ragdolledHeadPosition - ragdolledFeetPosition;
                 ragdolledFeetVector.y = 0;
 
-                Vector3 animatedFeetVector = 0.5f * (leftFoot.position + rightFoot.position);
-                Vector3 animatedHeadVector = head.position - animatedFeetVector;
+                Vector3 animatedFeetPosition = 0.5f * (leftFoot.position + rightFoot.position);
+                Vector3 animatedHeadVector = head.position - animatedFeetPosition;
                 animatedHeadVector.y = 0;
 
                 // Turns the root so the animated feet-to-head direction, flattened to the ground,
@@ -631,7 +631,7 @@ public class Ragdoll : MonoBehaviour
                     var vo = ragdollRigidbodiesGOs[i].GetComponent<VoxelObject>();
                     if (vo && vo.extraObjectInstances != null)
                     {
-                        for (int j = vo.extraObjectInstances.Count, k=0; k < j; ++k)
+                        for (int extraObjectsCount = vo.extraObjectInstances.Count, k=0; k < extraObjectsCount; ++k)
                         {
                             if (vo.extraObjectInstances[k])
                             {
@@ -744,7 +744,7 @@ public class Ragdoll : MonoBehaviour
                         var vo = rbody.GetComponent<VoxelObject>();
                         if (vo && vo.extraObjectInstances != null)
                         {
-                            for (int k = vo.extraObjectInstances.Count, l = 0; l < k; ++l)
+                            for (int extraObjectsCount = vo.extraObjectInstances.Count, l = 0; l < extraObjectsCount; ++l)
                             {
                                 if (vo.extraObjectInstances[l])
                                 {
