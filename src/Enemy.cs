@@ -23,7 +23,7 @@ public class Enemy : MonoBehaviour, IEnemyTarget
     private const float MaxTimeBetweenAttacksAngry = 2f;
     private const float MaxAttackDamageWaitTime = 1.5f;
     private const float MaxAfterAttackDamageWaitTime = 2f;
-    private const float MinVelocityForAnimation = 0.01f;
+    private const float MinVelocityForAnimationSqr = 0.01f;
     private const float AnimationVelocityChangeSpeed = 10f;
     private const float chanceToPickUpWeaponNormal = 0.2f;
     private const float chanceToPickUpWeaponAngry = 0.6f;
@@ -398,7 +398,7 @@ public class Enemy : MonoBehaviour, IEnemyTarget
 
         if (nonCombatAnimaton)
         {
-            nonCombatAnimaton = Instantiate(nonCombatAnimaton) as EnemyNonCombatAnimation;
+            nonCombatAnimaton = Instantiate(nonCombatAnimaton);
         }
 
         CharacterManager.AddEnemy(this);
@@ -1079,7 +1079,7 @@ public class Enemy : MonoBehaviour, IEnemyTarget
                     // 0.1 m/s. The speed is scaled by 1/3.5 and smoothed. Example: 3.5 m/s eases
                     // toward 1.
                     float speedSqr = Velocity.sqrMagnitude;
-                    if (speedSqr < MinVelocityForAnimation)
+                    if (speedSqr < MinVelocityForAnimationSqr)
                     {
                         thisAnimator.SetFloat(AnimationVelocity, 0f);
                     }
@@ -1353,22 +1353,21 @@ public class Enemy : MonoBehaviour, IEnemyTarget
         Vector3 myPos = transform.position;
         myPos.y += 0.5f;
 
-        Collider[] weapons = Physics.OverlapSphere(myPos, CheckForWeaponRange, LayerManager.UnusedWeaponsMask,
+        Collider[] weaponColliders = Physics.OverlapSphere(myPos, CheckForWeaponRange, LayerManager.UnusedWeaponsMask,
             QueryTriggerInteraction.Ignore);
-        int numWeapons = weapons.Length;
+        int numWeaponColliders = weaponColliders.Length;
         int numMatchingWeapons = 0;
         weaponToPickUp = null;
         float bestWeaponDist = 10000;
-        for (int i = 0; i < numWeapons; i++)
+        for (int i = 0; i < numWeaponColliders; i++)
         {
-            Weapon w = weapons[i].GetComponentInParent<Weapon>();
+            Weapon w = weaponColliders[i].GetComponentInParent<Weapon>();
             // Weapons that are claimed, that enemies may not pick up, or that need two hands when
             // an arm is missing are skipped.
             if (w && w.canBePickedUpByEnemies && !w.claimed && (w.weaponHoldType == Weapon.WeaponHoldType.OneHanded || leftArmInTact && rightArmInTact))
             {
                 bool found = false;
-                int numMatches = numMatchingWeapons;
-                for (int j = 0; j < numMatches; j++)
+                for (int j = 0; j < numMatchingWeapons; j++)
                 {
                     if (foundWeapons[j] == w)
                     {
