@@ -905,7 +905,7 @@ public class Weapon : WeaponBase {
         }
 
         if (createOnBreak) {
-            GameObject createdObject = (GameObject) Instantiate(createOnBreak, transform.position, Quaternion.LookRotation(force.normalized));
+            GameObject createdObject = Instantiate(createOnBreak, transform.position, Quaternion.LookRotation(force.normalized));
             // The first renderer object's shared material is passed on to the created break
             // object.
             if (rendererObjects != null && rendererObjects.Length > 0 && rendererObjects[0]) {

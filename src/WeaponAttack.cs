@@ -665,7 +665,7 @@ public class WeaponAttack : MonoBehaviour
 
         Vector3 beamLookDir = transform.position - enemyPosition;
         beamLookDir.y = 0f;
-        GameObject smiteBeamOb = (GameObject)Instantiate(EntityManager.Instance.smiteBeam, enemyPosition, Quaternion.LookRotation(beamLookDir));
+        GameObject smiteBeamOb = Instantiate(EntityManager.Instance.smiteBeam, enemyPosition, Quaternion.LookRotation(beamLookDir));
         smiteBeamOb.transform.parent = enemy.transform;
 
         float t = TimeBetweenSmites * Beam.SmiteSpeedRecip;

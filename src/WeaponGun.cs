@@ -26,7 +26,7 @@ public class WeaponGun : WeaponBase
 		// Each bullet has its own random spread, so a shot with several bullets fans out.
 		for (int index = 0; index < numBullets; ++index)
 		{
-			GameObject bulletObject = (GameObject)Instantiate(bullet, shootPoint.position, shootPoint.rotation);
+			GameObject bulletObject = Instantiate(bullet, shootPoint.position, shootPoint.rotation);
 			// Pitch spread within plus or minus spreadAngle, then a random roll about the barrel,
 			// so the offsets form a cone around shootPoint.forward.
 			bulletObject.transform.Rotate(shootPoint.right, UnityEngine.Random.Range(-spreadAngle, spreadAngle), Space.World);
