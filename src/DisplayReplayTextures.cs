@@ -430,8 +430,7 @@ public class DisplayReplayTextures : MonoBehaviour
                 // The copied frames are only needed by the encoder, so they are destroyed once
                 // encoding ends. DestroyImmediate frees them now instead of at the end of the
                 // frame.
-                int lenTextures = textures.Length;
-                for (int i = 0; i < lenTextures; i++)
+                for (int i = 0; i < textures.Length; i++)
                 {
                     if (textures[i])
                     {
@@ -570,9 +569,8 @@ public class DisplayReplayTextures : MonoBehaviour
                 {
                     // 1/20 s per frame matches the 20 fps capture rate, so the GIF plays at real
                     // speed.
-                    float frameDelay = GifCapture.CaptureRate;
                     GifEncode.EncodeGIFStaged(Path.Combine(SaveManager.LocalGifDirectory(), "PTTRGif_" + TimeScaleManager.GetTimeString(true) + ".gif"),
-                        textures, textures[0].width, textures[0].height, frameDelay, 0, 5, 256);
+                        textures, textures[0].width, textures[0].height, GifCapture.CaptureRate, 0, 5, 256);
 
                     waitingForGifCreation = true;
 
