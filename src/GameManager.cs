@@ -128,10 +128,9 @@ public class GameManager : MonoBehaviour
         new PTTRStatistics().InitStatistics();
         JALVIRIOAnalytics.SetUserInformation();
         JALVIRIOAnalytics.LogGoogleEvent("GameStarted", Application.platform.ToString());
-        string eventName = "GameStarted";
         Dictionary<string, object> parameters = new Dictionary<string, object>();
         parameters.Add("PlayerName", GetUsername());
-        JALVIRIOAnalytics.LogUnityEvent(eventName, parameters);
+        JALVIRIOAnalytics.LogUnityEvent("GameStarted", parameters);
 
         // Both query values are URL-encoded, so names containing spaces or & arrive intact.
         WWW addUserHit = new WWW(string.Format(@"http://services.example/paintthetownred/gifs/adduser.php?username={0}&version={1}", NetUtils.URLEncode(GameManager.GetUsername()), NetUtils.URLEncode(PaintTheTownRed.RuntimeVersion)));
