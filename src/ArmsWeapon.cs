@@ -30,11 +30,11 @@ public class ArmsWeapon : WeaponBase
 	{
 		// Rolled once per enable, so each instance sweeps on its own fixed period between 1 and 2
 		// seconds.
-		var randomF = Random.Range(0f, 1f);
+		var randomDelay = Random.Range(0f, 1f);
 
 		while (enabled)
 		{
-			yield return new WaitForSeconds(1f + randomF);
+			yield return new WaitForSeconds(1f + randomDelay);
 
 			var numEnemyHits = enemyHits.Count;
 	

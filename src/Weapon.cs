@@ -245,9 +245,9 @@ public class Weapon : WeaponBase {
     System.Collections.IEnumerator CheckEnemyHitTimings() {
         // A random extra delay of 0 to 1 seconds, fixed per weapon, keeps weapons from pruning all
         // in the same frame.
-        float randomF = Random.Range(0, 1f);
+        float randomDelay = Random.Range(0, 1f);
         while (enabled) {
-            yield return new WaitForSeconds(1 + randomF);
+            yield return new WaitForSeconds(1 + randomDelay);
 
             int numEnemyHits = enemyHits.Count;
             for (int i = 0; i < numEnemyHits; i++) {
