@@ -147,10 +147,9 @@ public class ArmsWeapon : WeaponBase
 				}
 			}
 
-			var randomValue = Random.value;
 			// The roll succeeds when it is at or below knockdownChance. A chance of 0.3 knocks
 			// down about 30% of hits.
-			var didDamageKnockdown = randomValue - knockdownChance <= 0;
+			var didDamageKnockdown = Random.value - knockdownChance <= 0;
 
 			// disable knockdown on kick if cooldown in effect
 			if (bodyPart.enemy.IsDeadOrWillDie() || (isKick && CharacterManager.player.kickCooldown < 1))
