@@ -241,11 +241,11 @@ public class Player : MonoBehaviour, IEnemyTarget {
 
                 for (int i = 0; i < numColliders; i++) {
                     if (colliders[i].attachedRigidbody) {
-                        WeaponBase wb = colliders[i].attachedRigidbody.GetComponent<WeaponBase>();
-                        if (wb) {
-                            wb.nearbyHighlightCountId = NearbyWeaponCheckCount;
-                            if (!nearbyWeapons.Contains(wb)) {
-                                nearbyWeapons.Add(wb);
+                        WeaponBase weapon = colliders[i].attachedRigidbody.GetComponent<WeaponBase>();
+                        if (weapon) {
+                            weapon.nearbyHighlightCountId = NearbyWeaponCheckCount;
+                            if (!nearbyWeapons.Contains(weapon)) {
+                                nearbyWeapons.Add(weapon);
                             }
                         }
                     }
@@ -575,16 +575,16 @@ public class Player : MonoBehaviour, IEnemyTarget {
         power = Mathf.Clamp(newSpecial, 0f, SniperRequiredPower);
     }
 
-    private float push1 = 0.55f;
-    private float push1Recip = 1f / 0.55f;
+    private float pushGlowTime = 0.55f;
+    private float pushGlowTimeRecip = 1f / 0.55f;
     public IEnumerator ForcePush() {
 
-		float t = push1;
+		float t = pushGlowTime;
 
 		while (t > 0f) {
 			t -= Time.deltaTime;
 			if (t < 0f) t = 0f;
-			float intensity = 1f - t * push1Recip;
+			float intensity = 1f - t * pushGlowTimeRecip;
 			intensity = Mathf.Pow(intensity, 4.0f);
             weaponAttack.SetGlowRenderers(intensity * 200f);
 			yield return null;
@@ -636,12 +636,12 @@ public class Player : MonoBehaviour, IEnemyTarget {
             }
         }
 
-		t = push1;
+		t = pushGlowTime;
 
 		while (t > 0f) {
 			t -= Time.deltaTime;
 			if (t < 0f) t = 0f;
-			float intensity = t * push1Recip;
+			float intensity = t * pushGlowTimeRecip;
 			intensity = Mathf.Pow(intensity, 3.0f);
 			if (!raging) colourGrading.BlendAmount = intensity;
 			weaponAttack.SetGlowRenderers(intensity * 200f);
