@@ -617,14 +617,14 @@ public class WeaponAttack : MonoBehaviour
                 Ray ray = mainCamera.ScreenPointToRay(screenPos);
                 if (Physics.Raycast(ray, out colliderHit, 100f, EntityManager.MainPlayer.snipeLayerMask))
                 {
-                    Enemy e = colliderHit.collider.GetComponentInParent<Enemy>();
+                    Enemy enemy = colliderHit.collider.GetComponentInParent<Enemy>();
                     // Only living enemies that have not been smitten within the last second. The
                     // finger gun must also be idle, so clicks are ignored during the shot
                     // animation.
-                    if (e && !e.IsDeadOrWillDie() && e.lastSmiteTime < Time.time - TimeBetweenSmites)
+                    if (enemy && !enemy.IsDeadOrWillDie() && enemy.lastSmiteTime < Time.time - TimeBetweenSmites)
                     {
                         fingerGunAnimator.SetTrigger(animationHashShoot);
-                        StartCoroutine(Smite(e));
+                        StartCoroutine(Smite(enemy));
                     }
                 }
             }
