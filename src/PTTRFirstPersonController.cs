@@ -217,7 +217,7 @@ public class PTTRFirstPersonController : MonoBehaviour
             }
 
             // Movement runs here every unpaused frame, using Time.deltaTime.
-            DoFixedUpdate();
+            UpdateMovement();
         }
     }
 
@@ -260,7 +260,7 @@ public class PTTRFirstPersonController : MonoBehaviour
         m_NextStep = m_StepCycle + .5f;
     }
 
-    private void DoFixedUpdate()
+    private void UpdateMovement()
     {
         float deltaTime = Time.deltaTime;
 
