@@ -30,11 +30,11 @@ public class ArmsWeapon : WeaponBase
 	{
 		// Rolled once per enable, so each instance sweeps on its own fixed period between 1 and 2
 		// seconds.
-		var randomF = Random.Range(0f, 1f);
+		var randomDelay = Random.Range(0f, 1f);
 
 		while (enabled)
 		{
-			yield return new WaitForSeconds(1f + randomF);
+			yield return new WaitForSeconds(1f + randomDelay);
 
 			var numEnemyHits = enemyHits.Count;
 	
@@ -147,10 +147,9 @@ public class ArmsWeapon : WeaponBase
 				}
 			}
 
-			var randomValue = Random.value;
 			// The roll succeeds when it is at or below knockdownChance. A chance of 0.3 knocks
 			// down about 30% of hits.
-			var didDamageKnockdown = randomValue - knockdownChance <= 0;
+			var didDamageKnockdown = Random.value - knockdownChance <= 0;
 
 			// disable knockdown on kick if cooldown in effect
 			if (bodyPart.enemy.IsDeadOrWillDie() || (isKick && CharacterManager.player.kickCooldown < 1))
