@@ -54,7 +54,7 @@ public class AdvancedLight : MonoBehaviour {
 	/// <summary>
 	/// Replaced in OnEnable and SetVariables with a far plane at m_Range.
 	/// </summary>
-	private Matrix4x4 projectionMatrix = Matrix4x4.Perspective(90,1,0.01f,30);
+	private Matrix4x4 projectionMatrix = Matrix4x4.Perspective(90,1,ShadowNearClip,30);
 
 	public const float ShadowNearClip = 0.01f;
 

@@ -97,7 +97,7 @@ public class AdvancedLightDynamicRenderer : MonoBehaviour
 
 	public void CreateFrustumMesh()
 	{
-		float nearDistance = AngleSinCornerInv * 0.01f;
+		float nearDistance = AngleSinCornerInv * AdvancedLight.ShadowNearClip;
 		float farDistance = parentLight.m_Range * AngleSinCornerInv;
 
 		var newVertices = new Vector3[8] {
