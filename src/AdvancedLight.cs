@@ -734,8 +734,7 @@ public class AdvancedLight : MonoBehaviour {
 				GL.PushMatrix();
 				// The true argument adapts the projection for rendering into a texture on the
 				// current graphics API.
-				Matrix4x4 trueProjection = GL.GetGPUProjectionMatrix(projectionMatrix,true);
-				GL.LoadProjectionMatrix(trueProjection);
+				GL.LoadProjectionMatrix(GL.GetGPUProjectionMatrix(projectionMatrix,true));
 				for (int face = 0; face < 6; face ++) {
 					// Face 0..5 becomes bit 1..32, the same bits as ShadowCubemapFace.
 					int faceValue = 1 << face;
@@ -748,8 +747,7 @@ public class AdvancedLight : MonoBehaviour {
 						GL.Clear(true,false,Color.black);
 						// Unity view space looks down negative z, so the z flip turns the inverse
 						// face transform into a usable view matrix.
-						Matrix4x4 projView = ViewCorrectionMatrix * Matrix4x4.TRS(transform.position,FaceRotations[face],Vec3One).inverse;
-						GL.modelview = projView;
+						GL.modelview = ViewCorrectionMatrix * Matrix4x4.TRS(transform.position,FaceRotations[face],Vec3One).inverse;
 						if (mesh) {
 							vec3Cache.x = m_Range * 1.9f;	//1.9f is because the sphere mesh is a unit sphere
 							vec3Cache.y = vec3Cache.x;
