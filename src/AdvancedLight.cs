@@ -48,7 +48,7 @@ public class AdvancedLight : MonoBehaviour {
 	public Color colorLinear;
 
 	private Vector3 vec3Cache = Vector3.zero;
-	private Vector4 vec43Cache;
+	private Vector4 vec4Cache;
 
 
 	/// <summary>
@@ -596,12 +596,12 @@ public class AdvancedLight : MonoBehaviour {
 		camComponent.enabled = (false);
 		camComponent.cullingMask = (int) staticRenderMask;
 		
-		vec43Cache.x = transform.position.x;
-		vec43Cache.y = transform.position.y;
-		vec43Cache.z = transform.position.z;
+		vec4Cache.x = transform.position.x;
+		vec4Cache.y = transform.position.y;
+		vec4Cache.z = transform.position.z;
 		// Example: range 10 gives w = 0.1.
-		vec43Cache.w = 1.0f/m_Range;
-		Shader.SetGlobalVector(ShaderParam_CustomLightPositionRange,vec43Cache);
+		vec4Cache.w = 1.0f/m_Range;
+		Shader.SetGlobalVector(ShaderParam_CustomLightPositionRange,vec4Cache);
 		Shader.SetGlobalFloat(ShaderParam_CustomLightShadowBias, shadowBias);
 		// Static flags let other code tell that a shadow map render is in progress. They are set
 		// only around the render call.
@@ -658,11 +658,11 @@ public class AdvancedLight : MonoBehaviour {
 			dynamicShadowRT.Create();
 		}
 
-		vec43Cache.x = transform.position.x;
-		vec43Cache.y = transform.position.y;
-		vec43Cache.z = transform.position.z;
-		vec43Cache.w = 1.0f/(m_Range + 0.45f);
-		Shader.SetGlobalVector(ShaderParam_CustomLightPositionRange,vec43Cache);
+		vec4Cache.x = transform.position.x;
+		vec4Cache.y = transform.position.y;
+		vec4Cache.z = transform.position.z;
+		vec4Cache.w = 1.0f/(m_Range + 0.45f);
+		Shader.SetGlobalVector(ShaderParam_CustomLightPositionRange,vec4Cache);
 		Shader.SetGlobalFloat(ShaderParam_CustomLightShadowBias, shadowBias);
 		// The baked cube map is bound before the dynamic faces are drawn. It is null if no baked
 		// map exists yet.
