@@ -140,9 +140,9 @@ public class DecalMesh : MonoBehaviour {
 			thisMesh = thisFilter.sharedMesh;
 		// Falls back to a MeshCollider's mesh when there is no MeshFilter or it has no mesh.
 		if (thisMesh == null) {
-			MeshCollider thisColliderMesh = otherObject.GetComponent<MeshCollider> ();
-			if (thisColliderMesh != null)
-				thisMesh = thisColliderMesh.sharedMesh;
+			MeshCollider thisMeshCollider = otherObject.GetComponent<MeshCollider> ();
+			if (thisMeshCollider != null)
+				thisMesh = thisMeshCollider.sharedMesh;
 		}
 		if (thisMesh == null) {
 			return;
