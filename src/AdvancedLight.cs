@@ -48,13 +48,13 @@ public class AdvancedLight : MonoBehaviour {
 	public Color colorLinear;
 
 	private Vector3 vec3Cache = Vector3.zero;
-	private Vector4 vec43Cache;
+	private Vector4 vec4Cache;
 
 
 	/// <summary>
 	/// Replaced in OnEnable and SetVariables with a far plane at m_Range.
 	/// </summary>
-	private Matrix4x4 projectionMatrix = Matrix4x4.Perspective(90,1,0.01f,30);
+	private Matrix4x4 projectionMatrix = Matrix4x4.Perspective(90,1,ShadowNearClip,30);
 
 	public const float ShadowNearClip = 0.01f;
 
@@ -596,12 +596,12 @@ public class AdvancedLight : MonoBehaviour {
 		camComponent.enabled = (false);
 		camComponent.cullingMask = (int) staticRenderMask;
 		
-		vec43Cache.x = transform.position.x;
-		vec43Cache.y = transform.position.y;
-		vec43Cache.z = transform.position.z;
+		vec4Cache.x = transform.position.x;
+		vec4Cache.y = transform.position.y;
+		vec4Cache.z = transform.position.z;
 		// Example: range 10 gives w = 0.1.
-		vec43Cache.w = 1.0f/m_Range;
-		Shader.SetGlobalVector(ShaderParam_CustomLightPositionRange,vec43Cache);
+		vec4Cache.w = 1.0f/m_Range;
+		Shader.SetGlobalVector(ShaderParam_CustomLightPositionRange,vec4Cache);
 		Shader.SetGlobalFloat(ShaderParam_CustomLightShadowBias, shadowBias);
 		// Static flags let other code tell that a shadow map render is in progress. They are set
 		// only around the render call.
@@ -658,11 +658,11 @@ public class AdvancedLight : MonoBehaviour {
 			dynamicShadowRT.Create();
 		}
 
-		vec43Cache.x = transform.position.x;
-		vec43Cache.y = transform.position.y;
-		vec43Cache.z = transform.position.z;
-		vec43Cache.w = 1.0f/(m_Range + 0.45f);
-		Shader.SetGlobalVector(ShaderParam_CustomLightPositionRange,vec43Cache);
+		vec4Cache.x = transform.position.x;
+		vec4Cache.y = transform.position.y;
+		vec4Cache.z = transform.position.z;
+		vec4Cache.w = 1.0f/(m_Range + 0.45f);
+		Shader.SetGlobalVector(ShaderParam_CustomLightPositionRange,vec4Cache);
 		Shader.SetGlobalFloat(ShaderParam_CustomLightShadowBias, shadowBias);
 		// The baked cube map is bound before the dynamic faces are drawn. It is null if no baked
 		// map exists yet.
@@ -734,8 +734,7 @@ public class AdvancedLight : MonoBehaviour {
 				GL.PushMatrix();
 				// The true argument adapts the projection for rendering into a texture on the
 				// current graphics API.
-				Matrix4x4 trueProjection = GL.GetGPUProjectionMatrix(projectionMatrix,true);
-				GL.LoadProjectionMatrix(trueProjection);
+				GL.LoadProjectionMatrix(GL.GetGPUProjectionMatrix(projectionMatrix,true));
 				for (int face = 0; face < 6; face ++) {
 					// Face 0..5 becomes bit 1..32, the same bits as ShadowCubemapFace.
 					int faceValue = 1 << face;
@@ -748,8 +747,7 @@ public class AdvancedLight : MonoBehaviour {
 						GL.Clear(true,false,Color.black);
 						// Unity view space looks down negative z, so the z flip turns the inverse
 						// face transform into a usable view matrix.
-						Matrix4x4 projView = ViewCorrectionMatrix * Matrix4x4.TRS(transform.position,FaceRotations[face],Vec3One).inverse;
-						GL.modelview = projView;
+						GL.modelview = ViewCorrectionMatrix * Matrix4x4.TRS(transform.position,FaceRotations[face],Vec3One).inverse;
 						if (mesh) {
 							vec3Cache.x = m_Range * 1.9f;	//1.9f is because the sphere mesh is a unit sphere
 							vec3Cache.y = vec3Cache.x;
